@@ -28,12 +28,12 @@ namespace SketchLibrary
         public GridNode Node { get; set; }
 
 
-        public SketchGridNodeFeature(GeoAPI.Geometries.Coordinate coordinate) : base(coordinate)
+        public SketchGridNodeFeature(Coordinate coordinate) : base(coordinate)
         {
 
         }
 
-        public SketchGridNodeFeature(GeoAPI.Geometries.IGeometry geometry) : base(geometry)
+        public SketchGridNodeFeature(IGeometry geometry) : base(geometry)
         {
 
         }

@@ -678,7 +678,7 @@ namespace SketchLibrary
                             line = st.ReadLine();
                             continue;
                         }
-                        Coordinate pnt1 = new Coordinate(x, y, z);
+                        Coordinate pnt1 = new CoordinateZ(x, y, z);
                         points.Add(pnt1);
                         line = st.ReadLine();
                     }
