@@ -155,7 +155,7 @@ namespace SketchLibrary
 
 
                 // Line type numbers are restored only for areas of the default block type.
-                if (areaFeature.BlockType != default(EnumAreaBlockType))
+                if (areaFeature.BlockType != default(BlockType))
                 {
                     continue;
                 }

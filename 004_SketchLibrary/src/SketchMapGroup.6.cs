@@ -224,7 +224,7 @@ namespace SketchLibrary
             if (!IsUndoRedoing)
             {
                 UndoRedoDataItem_RemoveArea item_RemoveArea = new UndoRedoDataItem_RemoveArea();
-                item_RemoveArea.Operator = Operator.DeleteArea;
+                item_RemoveArea.Operator = Operator.RemoveArea;
                 item_RemoveArea.Item = areaFeature;
 
                UndoRedoManagement.Instance.Add(item_RemoveArea);
@@ -241,7 +241,7 @@ namespace SketchLibrary
                     foreach (var node in areaNodes.Keys)
                     {
                         UndoRedoDataItem_RemoveAreaNode item_RemoveAreaNode = new UndoRedoDataItem_RemoveAreaNode();
-                        item_RemoveAreaNode.Operator = Operator.DeleteAreaNode;
+                        item_RemoveAreaNode.Operator = Operator.RemoveAreaNode;
                         item_RemoveAreaNode.Item = node;
 
                         item_RemoveArea.RemovedNodes.Add(item_RemoveAreaNode);
@@ -254,7 +254,7 @@ namespace SketchLibrary
                     foreach (var grid in area.Keys)
                     {
                         UndoRedoDataItem_RemoveAreaGrid item_RemoveAreaGrid = new UndoRedoDataItem_RemoveAreaGrid();
-                        item_RemoveAreaGrid.Operator = Operator.DeleteAreaGrid;
+                        item_RemoveAreaGrid.Operator = Operator.RemoveAreaGrid;
                         item_RemoveAreaGrid.Item = grid;
 
                         item_RemoveArea.RemovedGrids.Add(item_RemoveAreaGrid);

@@ -85,7 +85,7 @@ namespace SketchLibrary
                     {
                         continue;
                     }
-                    UndoRedoDataItem_RemoveArea areaDataItem = new UndoRedoDataItem_RemoveArea { Operator = Operator.RemoveAreaFeature, Item = area };
+                    UndoRedoDataItem_RemoveArea areaDataItem = new UndoRedoDataItem_RemoveArea { Operator = Operator.RemoveArea, Item = area };
                     removeLineDataItem.RemovedAreas.Add(areaDataItem);
                     
                 }
@@ -186,7 +186,7 @@ namespace SketchLibrary
                 }
                 UndoRedoDataItem_MovePoint_Line movePointDataItem = new UndoRedoDataItem_MovePoint_Line
                 {
-                    Operator = Operator.MoveLinePoint,
+                    Operator = Operator.MovePoint_Line,
                     Item = affectedFeature,
                     OriginalCoordinates = originalCoordinates,
                     Coordinates = coordinates,
@@ -213,7 +213,7 @@ namespace SketchLibrary
                 UndoRedoDataItem_MovePoint_MergedGridNode movePointDataItem = new UndoRedoDataItem_MovePoint_MergedGridNode
                 {
                     Item = affectedFeature,
-                    Operator = Operator.MoveMergedGridNodePoint,
+                    Operator = Operator.MovePoint_MergedGridNode,
                     OriginalCoordinate = originalCoordinates[0],
                     Coordinate = new Coordinate(affectedFeature.Geometry.Coordinates[0].X, affectedFeature.Geometry.Coordinates[0].Y)
                 };
@@ -294,7 +294,7 @@ namespace SketchLibrary
                     // di. Every found line is still re-interpolated, including the edited one.
                     if(item != slf)
                     {
-                        UndoRedoDataItem_LineInterpolated otherDI = new UndoRedoDataItem_LineInterpolated { Item = item, Operator = Operator.InterpolateAnotherLine };
+                        UndoRedoDataItem_LineInterpolated otherDI = new UndoRedoDataItem_LineInterpolated { Item = item, Operator = Operator.Interpolate };
                         otherDI.IsRegenerated = item.IsRegenerated;
                         otherDI.IsInterpolateUserOriginalPoints = item.IsInterpolateUserOriginalPoints;
                         otherDI.InterpolateType = (int)item.InterpolateType;

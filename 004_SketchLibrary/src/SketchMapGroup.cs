@@ -111,7 +111,7 @@ namespace SketchLibrary
                             Undo_RemoveLine(dataItem as UndoRedoDataItem_RemoveLine);
                         }
                     }
-                    else if (dataItem.Operator == Operator.MovePoint)
+                    else if (dataItem.Operator == Operator.MovePoint_Line)
                     {
                         if (dataItem is UndoRedoDataItem_MovePoint_Line)
                         {
@@ -125,7 +125,7 @@ namespace SketchLibrary
                             UndoSketchLineFeatureAddPoint(dataItem as UndoRedoDataItem_AddPoint);
                         }
                     }
-                    else if (dataItem.Operator == Operator.DeletePoint)
+                    else if (dataItem.Operator == Operator.RemovePoint)
                     {
                         // Undoing a point deletion is the same as adding the point again, so the
                         // redo of AddPoint is reused with the same data item. Redo does the
@@ -135,7 +135,7 @@ namespace SketchLibrary
                             RedoSketchLineFeatureAddPoint(dataItem as UndoRedoDataItem_AddPoint);
                         }
                     }
-                    else if (dataItem.Operator == Operator.LineInterpolated)
+                    else if (dataItem.Operator == Operator.Interpolate)
                     {
                         // The IncreaseDensity type is tested first so that it reaches its own
                         // handler even if it derives from UndoRedoDataItem_LineInterpolated.
@@ -564,7 +564,7 @@ namespace SketchLibrary
                         // stored.
                         LineFeatureSet.Features.Remove(line);
                     }
-                    else if (dataItem.Operator == Operator.MovePoint)
+                    else if (dataItem.Operator == Operator.MovePoint_Line)
                     {
                         RedoSketchLineFeatureMovePoint(dataItem as UndoRedoDataItem_MovePoint_Line);
                     }
@@ -572,13 +572,13 @@ namespace SketchLibrary
                     {
                         RedoSketchLineFeatureAddPoint(dataItem as UndoRedoDataItem_AddPoint);
                     }
-                    else if (dataItem.Operator == Operator.DeletePoint)
+                    else if (dataItem.Operator == Operator.RemovePoint)
                     {
                         // Redoing a deletion removes the point again, so the undo of AddPoint is
                         // reused.
                         UndoSketchLineFeatureAddPoint(dataItem as UndoRedoDataItem_AddPoint);
                     }
-                    else if (dataItem.Operator == Operator.LineInterpolated)
+                    else if (dataItem.Operator == Operator.Interpolate)
                     {
                         if (dataItem is UndoRedoDataItem_LineInterpolated_IncreaseDensity)
                         {
