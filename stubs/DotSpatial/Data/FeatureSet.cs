@@ -133,6 +133,9 @@ namespace DotSpatial.Data
 
         public GeometryFactory FeatureGeometryFactory { get; set; }
 
+        /// <summary>
+        /// The features' bounds; null while there are none.
+        /// </summary>
         public Extent Extent
         {
             get
@@ -203,7 +206,7 @@ namespace DotSpatial.Data
                     envelope.ExpandToInclude(feature.Geometry.EnvelopeInternal);
                 }
             }
-            extent = envelope.IsNull ? new Extent(0, 0, 0, 0) : envelope.ToExtent();
+            extent = envelope.ToExtent();
         }
 
         public void InvalidateVertices()
