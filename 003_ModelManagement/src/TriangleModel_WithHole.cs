@@ -19,10 +19,10 @@ namespace ModelManagement
             base.Run();
             Optimization = optimization;
 
-            // 优化：三角形网格结果以 febgrid.txt 的名字交给优化程序
-            if (this.Optimization)
+            // 优化：三角形网格结果以 febgrid.txt 的名字交给优化程序（边界出错时没有结果，不优化）
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModelProgram", outputFileName);
+            if (this.Optimization && File.Exists(file))
             {
-                string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModelProgram", outputFileName);
                 string destFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModelProgram", "febgrid.txt");
                 if (File.Exists(destFile))
                     File.Delete(destFile);
