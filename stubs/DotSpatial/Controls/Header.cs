@@ -66,7 +66,8 @@ namespace DotSpatial.Controls.Header
     }
 
     /// <summary>
-    /// A header that shows its items as buttons of a ToolStrip.
+    /// A header that shows its items as buttons of a ToolStrip, each with its image and its tool
+    /// tip as text.
     /// </summary>
     public class ToolStripHeaderControl : IHeaderControl
     {
@@ -80,12 +81,11 @@ namespace DotSpatial.Controls.Header
 
         public void Add(SimpleActionItem item)
         {
-            ToolStripButton button = new ToolStripButton(item.Caption, item.SmallImage, item.ClickEventHandler)
+            ToolStripButton button = new ToolStripButton(item.ToolTipText ?? item.Caption, item.SmallImage, item.ClickEventHandler)
             {
                 Name = item.Key,
                 ToolTipText = item.ToolTipText,
-                Enabled = item.Enabled,
-                DisplayStyle = item.SmallImage == null ? ToolStripItemDisplayStyle.Text : ToolStripItemDisplayStyle.Image
+                Enabled = item.Enabled
             };
             item.PropertyChanged += Item_PropertyChanged;
             buttons[item] = button;
