@@ -1,3 +1,5 @@
+// The start's main window: stands in for the host map application's window, doing only the host's
+// part (header tool strip, layer tree, map, Select, Pan, delete selected, extension loading).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,5 @@
+// The start: stands in for the host map application, which is not to be had; it opens a main
+// window that does the host's part for the plug-in.
 using System;
 using System.Windows.Forms;
 

@@ -21,8 +21,6 @@ namespace DotSpatial.Data
 
         ShapeRange ShapeIndex { get; set; }
 
-        FeatureType FeatureType { get; }
-
         /// <summary>
         /// The row values saved when the feature left its set.
         /// </summary>
@@ -88,11 +86,6 @@ namespace DotSpatial.Data
         public IFeatureSet ParentFeatureSet { get; set; }
 
         public ShapeRange ShapeIndex { get; set; }
-
-        public FeatureType FeatureType
-        {
-            get { return Shape.FeatureTypeOf(Geometry); }
-        }
 
         public object[] DataRowItemArrayBeforeRemoved { get; set; }
 

@@ -98,30 +98,6 @@ namespace DotSpatial.Data
             }
             return ring.Concat(new[] { ring[0] }).ToArray();
         }
-
-        /// <summary>
-        /// The feature type a geometry makes.
-        /// </summary>
-        public static FeatureType FeatureTypeOf(IGeometry geometry)
-        {
-            if (geometry is Point)
-            {
-                return FeatureType.Point;
-            }
-            if (geometry is MultiPoint)
-            {
-                return FeatureType.MultiPoint;
-            }
-            if (geometry is LineString || geometry is MultiLineString)
-            {
-                return FeatureType.Line;
-            }
-            if (geometry is Polygon || geometry is MultiPolygon)
-            {
-                return FeatureType.Polygon;
-            }
-            return FeatureType.Unspecified;
-        }
     }
 
     /// <summary>
