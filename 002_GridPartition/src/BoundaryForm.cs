@@ -286,7 +286,7 @@ namespace GridPartition
                     continue;
                 foreach (SketchAreaFeature area in this.AreaLayer.DataSet.Features)
                 {
-                    if (area.BlockType != BlockType.Grid || !area.Lines.Contains(line))
+                    if (area.BlockType != BlockType.Rectangle || !area.Lines.Contains(line))
                         continue;
                     // A shared side cannot change direction here while another grid block still
                     // uses its current direction.
@@ -355,7 +355,7 @@ namespace GridPartition
                 // one per text line, so a shared side shows its number in each block. The list
                 // always holds at least this form's own block.
                 List<SketchAreaFeature> featureList = (from item0 in this.AreaLayer.DataSet.Features select new { item = item0, feature = item0 as SketchAreaFeature })
-                        .Where(c => c.feature != null && c.feature.BlockType == BlockType.Grid && c.feature.Lines.Contains(line))
+                        .Where(c => c.feature != null && c.feature.BlockType == BlockType.Rectangle && c.feature.Lines.Contains(line))
                         .Select(c => c.feature).ToList();
                 string s = featureList[0].DataRow["Name"] + ":" + line.LineType + featureList[0].LineTypeNumbers[line];
                 for(int j = 1; j < featureList.Count; ++j)

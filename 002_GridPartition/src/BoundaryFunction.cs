@@ -43,7 +43,7 @@ namespace GridPartition
             //没有选中图层
             if (e.Button == MouseButtons.Left || _layer == null || _layer.Selection == null || _layer.Selection.Count == 0 || _featureSet == null)
                 return;
-            _context.Show(Map, e.Location);
+            _context.Show((Control)Map, e.Location);
             base.OnMouseUp(e);
         }
 
@@ -72,7 +72,7 @@ namespace GridPartition
             // qualifies.
             _layer.ClearSelection();
 
-            if (areaFeature.BlockType != BlockType.Grid)
+            if (areaFeature.BlockType != BlockType.Rectangle)
             {
                 System.Windows.Forms.MessageBox.Show("只有有结构四边形才能设置边界！");
                 return;

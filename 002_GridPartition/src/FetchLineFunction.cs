@@ -197,7 +197,7 @@ namespace GridPartition
             var entryData = new UndoRedoDataItem_LineInterpolated
             {
                 Item = newLine,
-                Operator = Operator.LineInterpolated,
+                Operator = Operator.Interpolate,
                 IsRegenerated = newLine.IsRegenerated,
                 IsInterpolateUserOriginalPoints = newLine.IsInterpolateUserOriginalPoints,
                 InterpolateType = (int)newLine.InterpolateType,
@@ -269,13 +269,13 @@ namespace GridPartition
             var lineId = ElementID.Instance.LineID;
             lineFeature.InterpolatedPoints = regeneratedInterpolatePoints;
             lineFeature.InterpolatedPoints_IncreaseDensity = interpolatePoints_IncreaseDensity;
-            if (sourceLine.InterpolateType == InterpolateType.NumberOfPoints)
+            if (sourceLine.InterpolateType == InterpolateType.InterpolateCountApplyEveryLine)
             {
                 // With the point-count mode the value is the number of segments. For example, a
                 // fetched stretch of 4 interpolated points stores 3.
                 lineFeature.InterpolateValue = interpolatePoints.Count - 1;
             }
-            else if (sourceLine.InterpolateType == InterpolateType.DistanceBetweenPoints)
+            else if (sourceLine.InterpolateType == InterpolateType.InterpolateDistance)
             {
                 // With the spacing mode the source spacing still applies to the shorter stretch,
                 // so it is copied unchanged.

@@ -796,7 +796,7 @@ namespace GridPartition
                 // Normal blocks get four more checks: every line must be of type "I" or "J", and
                 // there must be both an "I" line and a "J" line numbered 1 and numbered 2 in
                 // LineTypeNumbers. Other block types only need the interpolation check above.
-                if (feature.BlockType == BlockType.Normal)
+                if (feature.BlockType == BlockType.Rectangle)
                 {
                     if (feature.Lines.Count(item => item.LineType != "I" && item.LineType != "J") > 0)
                     {
@@ -844,7 +844,7 @@ namespace GridPartition
                 SketchAreaFeature feature = selectedAreaFeatures[index];
                 if (this.activeSketchGroup.GridLayer.N_G_Feature.TryGetValue(feature, out Dictionary<SketchGridNodeFeature, List<SketchGridFeature>> needToDelGridNodes))
                 {
-                    ndi.OriginalGridFeatures[feature] = needToDelGridNodes.Keys.Select(item => item as IFeature).ToList();
+                    ndi.OriginalNodeFeatures[feature] = needToDelGridNodes.Keys.Select(item => item as IFeature).ToList();
                 }
                 if (this.activeSketchGroup.GridLayer.G_N_Feature.TryGetValue(feature, out Dictionary<SketchGridFeature, List<SketchGridNodeFeature>> needToDelGrids))
                 {
@@ -858,15 +858,15 @@ namespace GridPartition
             {
                 SketchAreaFeature feature = selectedAreaFeatures[index];
 
-                if (feature.BlockType == BlockType.Normal)
+                if (feature.BlockType == BlockType.Rectangle)
                 {
                     this.activeSketchGroup?.GridPartion_Rectangle(feature, selectedAreaFeatureOptimizations[index]);
                 }
-                else if (feature.BlockType == BlockType.Structureless_WithHole)
+                else if (feature.BlockType == BlockType.Rectangle_Structureless)
                 {
                     this.activeSketchGroup?.GridPartion_Rectangle_Structureless_WithHole(feature, selectedAreaFeatureOptimizations[index]);
                 }
-                else if (feature.BlockType == BlockType.Triangle_WithHole)
+                else if (feature.BlockType == BlockType.Triangle)
                 {
                     this.activeSketchGroup?.GridPartion_Triangle_WithHole(feature, selectedAreaFeatureOptimizations[index]);
                 }

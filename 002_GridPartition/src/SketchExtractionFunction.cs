@@ -72,7 +72,7 @@ namespace GridPartition {
                 _layer.ClearSelection();
                 var action = new UndoRedoDataItem_AddArea() {
                     Item = areaFeature,
-                    Operator = Operator.Add
+                    Operator = Operator.AddArea
                 };
                 // A new action makes any pending redo steps stale, so the redo list is emptied
                 // after recording it.
@@ -97,7 +97,7 @@ namespace GridPartition {
             var areaFeature = new SketchAreaFeature(coords);
             mapGroup.AreaFeatureSet.Features.Add(areaFeature);
 
-            areaFeature.BlockType = BlockType.Area;
+            areaFeature.BlockType = BlockType.Rectangle;
             areaFeature.DataRow["ID"] = ElementID.Instance.AreaID;
             areaFeature.DataRow["Name"] = "四边形" + areaFeature.DataRow["ID"];
             // Lines are added in the chained order from CheckFeaturesIsClosed, so the Lines column
@@ -140,7 +140,7 @@ namespace GridPartition {
                 _layer.ClearSelection();
                 var action = new UndoRedoDataItem_AddArea() {
                     Item = areaFeature,
-                    Operator = Operator.Add
+                    Operator = Operator.AddArea
                 };
                 UndoRedoManagement.Instance.Add(action);
                 UndoRedoManagement.Instance.RedoList.Clear();
@@ -173,7 +173,7 @@ namespace GridPartition {
                 _layer.ClearSelection();
                 var action = new UndoRedoDataItem_AddArea() {
                     Item = areaFeature,
-                    Operator = Operator.Add
+                    Operator = Operator.AddArea
                 };
                 UndoRedoManagement.Instance.Add(action);
                 UndoRedoManagement.Instance.RedoList.Clear();
@@ -191,7 +191,7 @@ namespace GridPartition {
             var areaFeature = new SketchAreaFeature(coords);
             mapGroup.AreaFeatureSet.Features.Add(areaFeature);
 
-            areaFeature.BlockType = BlockType.AreaWithoutStructure;
+            areaFeature.BlockType = BlockType.Rectangle_Structureless;
             areaFeature.DataRow["ID"] = ElementID.Instance.AreaID;
             areaFeature.DataRow["Name"] = "无结构四边形" + areaFeature.DataRow["ID"];
             foreach (var feature in features) {
@@ -239,7 +239,7 @@ namespace GridPartition {
             var areaFeature = new SketchAreaFeature(shape);
             mapGroup.AreaFeatureSet.Features.Add(areaFeature);
 
-            areaFeature.BlockType = BlockType.AreaWithoutStructure;
+            areaFeature.BlockType = BlockType.Rectangle_Structureless;
             areaFeature.DataRow["ID"] = ElementID.Instance.AreaID;
             areaFeature.DataRow["Name"] = "无结构四边形" + areaFeature.DataRow["ID"];
 
@@ -292,7 +292,7 @@ namespace GridPartition {
                 _layer.ClearSelection();
                 var action = new UndoRedoDataItem_AddArea() {
                     Item = areaFeature,
-                    Operator = Operator.Add
+                    Operator = Operator.AddArea
                 };
                 UndoRedoManagement.Instance.Add(action);
                 UndoRedoManagement.Instance.RedoList.Clear();
@@ -324,7 +324,7 @@ namespace GridPartition {
                 _layer.ClearSelection();
                 var action = new UndoRedoDataItem_AddArea() {
                     Item = areaFeature,
-                    Operator = Operator.Add
+                    Operator = Operator.AddArea
                 };
                 UndoRedoManagement.Instance.Add(action);
                 UndoRedoManagement.Instance.RedoList.Clear();
