@@ -387,7 +387,9 @@ namespace Tests
                 {
                     this.answers.Dequeue()?.Invoke(form);
                 }
-                (form.AcceptButton as Button).PerformClick();
+                // Clicked after the tick, so a message the click opens is answered too; an answer
+                // that confirms by itself clears AcceptButton.
+                form.BeginInvoke(new Action(() => (form.AcceptButton as Button)?.PerformClick()));
             };
             timer.Start();
         }

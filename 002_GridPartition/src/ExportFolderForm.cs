@@ -53,13 +53,13 @@ namespace GridPartition
 
         private void InitializeComponent()
         {
-            this.label1 = new Label { Text = "输出目录：", Location = new System.Drawing.Point(12, 20), AutoSize = true };
-            this.tbxPath = new TextBox { Location = new System.Drawing.Point(80, 16), Size = new System.Drawing.Size(250, 21) };
-            this.btnBrowse = new Button { Text = "浏览…", Location = new System.Drawing.Point(336, 15), Size = new System.Drawing.Size(60, 23) };
+            this.label1 = new Label { Name = "label1", Text = "输出目录：", Location = new System.Drawing.Point(12, 20), AutoSize = true };
+            this.tbxPath = new TextBox { Name = "tbxPath", Location = new System.Drawing.Point(80, 16), Size = new System.Drawing.Size(250, 21) };
+            this.btnBrowse = new Button { Name = "btnBrowse", Text = "浏览…", Location = new System.Drawing.Point(336, 15), Size = new System.Drawing.Size(60, 23) };
             this.btnBrowse.Click += new EventHandler(this.btnBrowse_Click);
-            this.btnSubmit = new Button { Text = "确定", Location = new System.Drawing.Point(124, 90), Size = new System.Drawing.Size(75, 23) };
+            this.btnSubmit = new Button { Name = "btnSubmit", Text = "确定", Location = new System.Drawing.Point(124, 90), Size = new System.Drawing.Size(75, 23) };
             this.btnSubmit.Click += new EventHandler(this.btnSubmit_Click);
-            this.btnCancel = new Button { Text = "取消", Location = new System.Drawing.Point(205, 90), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
+            this.btnCancel = new Button { Name = "btnCancel", Text = "取消", Location = new System.Drawing.Point(205, 90), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
 
             this.AcceptButton = this.btnSubmit;
             this.CancelButton = this.btnCancel;

@@ -63,19 +63,19 @@ namespace GridPartition
 
         private void InitializeComponent()
         {
-            this.rbMike = new RadioButton { Text = "Mike21 格式（rectangle.mesh、triangle.mesh）", Location = new System.Drawing.Point(24, 16), AutoSize = true, Checked = true };
-            this.rbFile = new RadioButton { Text = "输出到文件：", Location = new System.Drawing.Point(24, 46), AutoSize = true };
-            this.tbxFile = new TextBox { Location = new System.Drawing.Point(120, 44), Size = new System.Drawing.Size(210, 21) };
-            this.btnBrowse = new Button { Text = "浏览…", Location = new System.Drawing.Point(336, 43), Size = new System.Drawing.Size(60, 23) };
+            this.rbMike = new RadioButton { Name = "rbMike", Text = "Mike21 格式（rectangle.mesh、triangle.mesh）", Location = new System.Drawing.Point(24, 16), AutoSize = true, Checked = true };
+            this.rbFile = new RadioButton { Name = "rbFile", Text = "输出到文件：", Location = new System.Drawing.Point(24, 46), AutoSize = true };
+            this.tbxFile = new TextBox { Name = "tbxFile", Location = new System.Drawing.Point(120, 44), Size = new System.Drawing.Size(210, 21) };
+            this.btnBrowse = new Button { Name = "btnBrowse", Text = "浏览…", Location = new System.Drawing.Point(336, 43), Size = new System.Drawing.Size(60, 23) };
             this.btnBrowse.Click += new EventHandler(this.btnBrowse_Click);
-            this.chbxNode = new CheckBox { Text = "节点", Location = new System.Drawing.Point(44, 78), AutoSize = true, Checked = true };
-            this.chbxUnit = new CheckBox { Text = "单元", Location = new System.Drawing.Point(104, 78), AutoSize = true, Checked = true };
-            this.chbxUnit_I = new CheckBox { Text = "单元I", Location = new System.Drawing.Point(164, 78), AutoSize = true };
-            this.chbxUnit_J = new CheckBox { Text = "单元J", Location = new System.Drawing.Point(224, 78), AutoSize = true };
-            this.chbxUnit_Eve = new CheckBox { Text = "单元高程", Location = new System.Drawing.Point(284, 78), AutoSize = true };
-            this.btnSubmit = new Button { Text = "确定", Location = new System.Drawing.Point(124, 116), Size = new System.Drawing.Size(75, 23) };
+            this.chbxNode = new CheckBox { Name = "chbxNode", Text = "节点", Location = new System.Drawing.Point(44, 78), AutoSize = true, Checked = true };
+            this.chbxUnit = new CheckBox { Name = "chbxUnit", Text = "单元", Location = new System.Drawing.Point(104, 78), AutoSize = true, Checked = true };
+            this.chbxUnit_I = new CheckBox { Name = "chbxUnit_I", Text = "单元I", Location = new System.Drawing.Point(164, 78), AutoSize = true };
+            this.chbxUnit_J = new CheckBox { Name = "chbxUnit_J", Text = "单元J", Location = new System.Drawing.Point(224, 78), AutoSize = true };
+            this.chbxUnit_Eve = new CheckBox { Name = "chbxUnit_Eve", Text = "单元高程", Location = new System.Drawing.Point(284, 78), AutoSize = true };
+            this.btnSubmit = new Button { Name = "btnSubmit", Text = "确定", Location = new System.Drawing.Point(124, 116), Size = new System.Drawing.Size(75, 23) };
             this.btnSubmit.Click += new EventHandler(this.btnSubmit_Click);
-            this.btnCancel = new Button { Text = "取消", Location = new System.Drawing.Point(205, 116), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
+            this.btnCancel = new Button { Name = "btnCancel", Text = "取消", Location = new System.Drawing.Point(205, 116), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
 
             this.AcceptButton = this.btnSubmit;
             this.CancelButton = this.btnCancel;

@@ -25,10 +25,10 @@ namespace GridPartition
 
         private void InitializeComponent()
         {
-            this.rbCorners = new RadioButton { Text = "Mike21 格式（corners.inp）", Location = new System.Drawing.Point(24, 16), AutoSize = true, Checked = true };
-            this.rbIWIND = new RadioButton { Text = "IWIND 格式（gridext.inp、cell.inp、depdat.inp）", Location = new System.Drawing.Point(24, 44), AutoSize = true };
-            this.btnSubmit = new Button { Text = "确定", Location = new System.Drawing.Point(124, 84), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.OK };
-            this.btnCancel = new Button { Text = "取消", Location = new System.Drawing.Point(205, 84), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
+            this.rbCorners = new RadioButton { Name = "rbCorners", Text = "Mike21 格式（corners.inp）", Location = new System.Drawing.Point(24, 16), AutoSize = true, Checked = true };
+            this.rbIWIND = new RadioButton { Name = "rbIWIND", Text = "IWIND 格式（gridext.inp、cell.inp、depdat.inp）", Location = new System.Drawing.Point(24, 44), AutoSize = true };
+            this.btnSubmit = new Button { Name = "btnSubmit", Text = "确定", Location = new System.Drawing.Point(124, 84), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.OK };
+            this.btnCancel = new Button { Name = "btnCancel", Text = "取消", Location = new System.Drawing.Point(205, 84), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
 
             this.AcceptButton = this.btnSubmit;
             this.CancelButton = this.btnCancel;

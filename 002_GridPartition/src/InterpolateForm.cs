@@ -61,14 +61,14 @@ namespace GridPartition
 
         private void InitializeComponent()
         {
-            this.rbUserPoints = new RadioButton { Text = "使用折线原有节点", Location = new System.Drawing.Point(24, 16), AutoSize = true };
-            this.rbCount = new RadioButton { Text = "按段数插值", Location = new System.Drawing.Point(24, 42), AutoSize = true };
-            this.rbDistance = new RadioButton { Text = "按间距插值", Location = new System.Drawing.Point(24, 68), AutoSize = true };
-            this.label1 = new Label { Text = "段数/间距：", Location = new System.Drawing.Point(24, 100), AutoSize = true };
-            this.tbxValue = new TextBox { Location = new System.Drawing.Point(110, 96), Size = new System.Drawing.Size(120, 21) };
-            this.chbxIncreaseDensity = new CheckBox { Text = "加密", Location = new System.Drawing.Point(24, 128), AutoSize = true };
-            this.btnSubmit = new Button { Text = "确定", Location = new System.Drawing.Point(74, 160), Size = new System.Drawing.Size(75, 23) };
-            this.btnCancel = new Button { Text = "取消", Location = new System.Drawing.Point(155, 160), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
+            this.rbUserPoints = new RadioButton { Name = "rbUserPoints", Text = "使用折线原有节点", Location = new System.Drawing.Point(24, 16), AutoSize = true };
+            this.rbCount = new RadioButton { Name = "rbCount", Text = "按段数插值", Location = new System.Drawing.Point(24, 42), AutoSize = true };
+            this.rbDistance = new RadioButton { Name = "rbDistance", Text = "按间距插值", Location = new System.Drawing.Point(24, 68), AutoSize = true };
+            this.label1 = new Label { Name = "label1", Text = "段数/间距：", Location = new System.Drawing.Point(24, 100), AutoSize = true };
+            this.tbxValue = new TextBox { Name = "tbxValue", Location = new System.Drawing.Point(110, 96), Size = new System.Drawing.Size(120, 21) };
+            this.chbxIncreaseDensity = new CheckBox { Name = "chbxIncreaseDensity", Text = "加密", Location = new System.Drawing.Point(24, 128), AutoSize = true };
+            this.btnSubmit = new Button { Name = "btnSubmit", Text = "确定", Location = new System.Drawing.Point(74, 160), Size = new System.Drawing.Size(75, 23) };
+            this.btnCancel = new Button { Name = "btnCancel", Text = "取消", Location = new System.Drawing.Point(155, 160), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
             this.btnSubmit.Click += new EventHandler(this.btnSubmit_Click);
 
             this.AcceptButton = this.btnSubmit;

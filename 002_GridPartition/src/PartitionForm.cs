@@ -110,9 +110,9 @@ namespace GridPartition
                 Size = new System.Drawing.Size(381, 200)
             };
             this.dataGridView1.SelectionChanged += new EventHandler(this.dataGridView1_SelectionChanged);
-            this.btnSubmit = new Button { Text = "确定", Location = new System.Drawing.Point(124, 225), Size = new System.Drawing.Size(75, 23) };
+            this.btnSubmit = new Button { Name = "btnSubmit", Text = "确定", Location = new System.Drawing.Point(124, 225), Size = new System.Drawing.Size(75, 23) };
             this.btnSubmit.Click += new EventHandler(this.btnSubmit_Click);
-            this.btnCancel = new Button { Text = "取消", Location = new System.Drawing.Point(205, 225), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
+            this.btnCancel = new Button { Name = "btnCancel", Text = "取消", Location = new System.Drawing.Point(205, 225), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
 
             this.AcceptButton = this.btnSubmit;
             this.CancelButton = this.btnCancel;

@@ -1,0 +1,261 @@
+using DotSpatial.Controls;
+using DotSpatial.Controls.Header;
+using DotSpatial.Data;
+using GridPartition;
+using ModelManagement;
+using SketchLibrary;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using UndoRedoManagementLibrary;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The plug-in as the host loads it: activated on an AppManager with a map and a header, its
+    /// tool-strip items clicked, its map functions driven with mouse events on the map, its
+    /// dialogs answered as a user would. One map unit is one pixel.
+    /// </summary>
+    [Collection("ModelProgram")]
+    public class GridPartitionPluginTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "plugin-" + Guid.NewGuid().ToString("N"));
+        private readonly TestMap map = new TestMap { Size = new Size(1000, 1000) };
+        private readonly ToolStrip header = new ToolStrip();
+        private readonly AppManager app;
+        private SketchMapGroup sketch;
+
+        public GridPartitionPluginTests()
+        {
+            Directory.CreateDirectory(folder);
+            UndoRedoManagement.Instance.UndoList.Clear();
+            UndoRedoManagement.Instance.RedoList.Clear();
+            map.ViewExtents = new Extent(0, 0, 1000, 1000);
+            app = new AppManager { Map = map, HeaderControl = new ToolStripHeaderControl(header) };
+            GridPartitionPlugin plugin = new GridPartitionPlugin { App = app };
+            app.Extensions.Add(plugin);
+            plugin.Activate();
+        }
+
+        public void Dispose()
+        {
+            app.DeactivateExtensions();
+            map.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        private sealed class TestMap : Map
+        {
+            public void Mouse(string what, double x, double y, MouseButtons button = MouseButtons.Left)
+            {
+                System.Drawing.Point p = ProjToPixel(new Coordinate(x, y));
+                MouseEventArgs e = new MouseEventArgs(button, what == "double" ? 2 : 1, p.X, p.Y, 0);
+                if (what == "down") OnMouseDown(e);
+                else if (what == "move") OnMouseMove(e);
+                else if (what == "up") OnMouseUp(e);
+                else OnMouseDoubleClick(e);
+            }
+        }
+
+        #region Helpers
+
+        private bool Enabled(string key)
+        {
+            return header.Items["GridPartition_" + key].Enabled;
+        }
+
+        private void Click(string key)
+        {
+            header.Items["GridPartition_" + key].PerformClick();
+            if (key == "Sketch")
+            {
+                sketch = (SketchMapGroup)map.Layers.Last();
+            }
+        }
+
+        private void Select(IMapLayer layer)
+        {
+            map.Layers.SelectedLayer = layer;
+        }
+
+        /// <summary>
+        /// A left click (or another button) at a map location, after moving there.
+        /// </summary>
+        private void Tap(double x, double y, MouseButtons button = MouseButtons.Left)
+        {
+            map.Mouse("move", x, y);
+            map.Mouse("down", x, y, button);
+            map.Mouse("up", x, y, button);
+        }
+
+        private void Drag(double x0, double y0, double x1, double y1)
+        {
+            map.Mouse("down", x0, y0);
+            map.Mouse("move", x1, y1);
+            map.Mouse("up", x1, y1);
+        }
+
+        /// <summary>
+        /// Draws with the draw tool: a click a point, a right click to finish.
+        /// </summary>
+        private IFeature Draw(params double[] xy)
+        {
+            Click("DrawLine");
+            for (int i = 0; i < xy.Length; i += 2)
+            {
+                Tap(xy[i], xy[i + 1]);
+            }
+            Tap(xy[0], xy[1], MouseButtons.Right);
+            return ((IFeatureLayer)map.Layers.SelectedLayer).DataSet.Features.Last();
+        }
+
+        /// <summary>
+        /// Right-clicks at a location while the map function of type T is active and chooses the
+        /// item of the context menu that shows.
+        /// </summary>
+        private void Menu<T>(string item, double x, double y)
+        {
+            MapFunction function = map.MapFunctions.Single(f => f is T);
+            ContextMenu menu = (ContextMenu)function.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Single(f => f.FieldType == typeof(ContextMenu)).GetValue(function);
+            // The menu pops up with its items taken away, so it closes at once; they are put back
+            // for the choice.
+            MenuItem[] items = null;
+            EventHandler popup = delegate
+            {
+                items = menu.MenuItems.Cast<MenuItem>().ToArray();
+                menu.MenuItems.Clear();
+            };
+            menu.Popup += popup;
+            Tap(x, y, MouseButtons.Right);
+            menu.Popup -= popup;
+            Assert.NotNull(items);
+            menu.MenuItems.AddRange(items);
+            menu.MenuItems.Cast<MenuItem>().Single(m => m.Text == item).PerformClick();
+        }
+
+        /// <summary>
+        /// Selects a line with the edit tool and sets its interpolation in the dialog.
+        /// </summary>
+        private void Interpolate(double x, double y, params string[] fill)
+        {
+            Tap(x, y);
+            using (new Dialogs(Dialogs.Fill(fill)))
+            {
+                Menu<MoveVertexFunction>("插值设置", x, y);
+            }
+        }
+
+        /// <summary>
+        /// Fills the dialog and confirms it, which it refuses with a message; then it is cancelled.
+        /// </summary>
+        private static Action<Form> Refused(params string[] fill)
+        {
+            return form =>
+            {
+                Dialogs.Fill(fill)(form);
+                Button accept = (Button)form.AcceptButton;
+                form.AcceptButton = null;
+                form.BeginInvoke(new Action(() =>
+                {
+                    accept.PerformClick();
+                    form.DialogResult = DialogResult.Cancel;
+                }));
+            };
+        }
+
+        private static double[] XY(IFeature feature)
+        {
+            return feature.Geometry.Coordinates.SelectMany(c => new[] { c.X, c.Y }).ToArray();
+        }
+
+        private void Undo()
+        {
+            Click("Undo");
+        }
+
+        #endregion
+
+        [Fact]
+        public void LinesAreDrawnEditedInterpolatedAndUndone()
+        {
+            Click("Sketch");
+            Assert.Same(sketch.LineLayer, map.Layers.SelectedLayer);
+            Assert.True(Enabled("DrawLine") && Enabled("Edit") && Enabled("Extraction") && Enabled("Undo"));
+            Assert.False(Enabled("Boundary") || Enabled("GridPartition") || Enabled("FetchLine") || Enabled("ExportGrid"));
+
+            var top = Draw(100, 500, 500, 500);
+            // The second line snaps onto the first line's end; the third ends with a double click.
+            var right = Draw(503, 497, 500, 100);
+            Tap(500, 100);
+            Tap(300, 100);
+            Tap(100, 100);
+            map.Mouse("down", 100, 100);
+            map.Mouse("double", 100, 100);
+            map.Mouse("up", 100, 100);
+            var bottom = (SketchLineFeature)sketch.LineFeatureSet.Features.Last();
+            Assert.Equal(new[] { 500.0, 500, 500, 100 }, XY(right));
+            Assert.Equal(new[] { 500.0, 100, 300, 100, 100, 100 }, XY(bottom));
+            Assert.Equal(3, UndoRedoManagement.Instance.UndoList.Count(d => d.Operator == Operator.AddLine));
+            Assert.Equal(new[] { 2, 1 }, sketch.OriginalPointFeatureSet.Features.Where(f => f.DataRow["LineID"].Equals(bottom.DataRow["ID"])).Select(f => f.Geometry.NumPoints));
+
+            // Dragging a vertex moves it in place; undo puts it back.
+            Click("Edit");
+            Tap(200, 100);
+            Drag(300, 100, 300, 150);
+            Assert.Equal(new[] { 500.0, 100, 300, 150, 100, 100 }, XY(bottom));
+            Undo();
+            Assert.Equal(new[] { 500.0, 100, 300, 100, 100, 100 }, XY(bottom));
+
+            Tap(200, 100);
+            Menu<MoveVertexFunction>("添加节点", 200, 101);
+            Assert.Equal(new[] { 500.0, 100, 300, 100, 200, 100, 100, 100 }, XY(bottom));
+            Menu<MoveVertexFunction>("删除节点", 300, 100);
+            Assert.Equal(new[] { 500.0, 100, 200, 100, 100, 100 }, XY(bottom));
+            Undo();
+            Assert.Equal(4, bottom.Geometry.NumPoints);
+            Undo();
+            Assert.Equal(3, bottom.Geometry.NumPoints);
+
+            // A terminal point splits the line; one undo joins it again.
+            Tap(200, 100);
+            Menu<MoveVertexFunction>("设置为端点", 300, 100);
+            Assert.Equal(4, sketch.LineFeatureSet.Features.Count);
+            Assert.Contains(sketch.LineFeatureSet.Features, f => XY(f).SequenceEqual(new[] { 300.0, 100, 100, 100 }));
+            Undo();
+            Assert.Equal(3, sketch.LineFeatureSet.Features.Count);
+            Assert.Equal(new[] { 500.0, 100, 300, 100, 100, 100 }, XY(sketch.LineFeatureSet.Features.Last()));
+            Click("Redo");
+            Assert.Equal(4, sketch.LineFeatureSet.Features.Count);
+
+            // Interpolation by count, by distance and on the line's own vertices; increase density.
+            Interpolate(300, 500, "rbCount", "True", "tbxValue", "4");
+            Assert.Equal(new[] { 100.0, 200, 300, 400, 500 }, ((SketchLineFeature)top).InterpolatedPoints.Select(c => c.X));
+            Interpolate(500, 300, "rbDistance", "True", "tbxValue", "100", "chbxIncreaseDensity", "True");
+            var r = (SketchLineFeature)right;
+            Assert.Equal(5, r.InterpolatedPoints.Count);
+            Assert.True(r.IsIncreaseDensity);
+            Assert.Equal(InterpolateType.InterpolateDistance, r.InterpolateType);
+            Menu<MoveVertexFunction>("加密", 500, 300);
+            Assert.False(r.IsIncreaseDensity);
+            Undo();
+            Assert.True(r.IsIncreaseDensity);
+            Undo();
+            Assert.Null(r.InterpolatedPoints);
+            var half = (SketchLineFeature)sketch.LineFeatureSet.Features.Last();
+            Interpolate(200, 100, "rbUserPoints", "True");
+            Assert.True(half.IsInterpolateUserOriginalPoints);
+            Assert.Equal(2, half.InterpolatedPoints.Count);
+            Assert.Equal(3, half.InterpolatedPoints_IncreaseDensity.Count);
+            using (var dialogs = new Dialogs(Refused("rbCount", "True", "tbxValue", "")))
+            {
+                Menu<MoveVertexFunction>("插值设置", 200, 100);
+                Assert.Equal("请输入大于0的插值数值！", dialogs.Seen[1]);
+            }
+        }
+    }
+}
