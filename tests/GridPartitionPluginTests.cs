@@ -168,6 +168,102 @@ namespace Tests
             };
         }
 
+        /// <summary>
+        /// Draws the four sides of a square, each interpolated by count.
+        /// </summary>
+        private void Square(double x0, double y0, double x1, double y1, int count)
+        {
+            Select(sketch.LineLayer);
+            double[] c = { x0, y0, x1, y0, x1, y1, x0, y1, x0, y0 };
+            for (int i = 0; i < 8; i += 2)
+            {
+                Draw(c[i], c[i + 1], c[i + 2], c[i + 3]);
+            }
+            Click("Edit");
+            for (int i = 0; i < 8; i += 2)
+            {
+                Interpolate((c[i] + c[i + 2]) / 2, (c[i + 1] + c[i + 3]) / 2, "rbCount", "True", "tbxValue", count.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Selects the features of the layer the box touches with the host's Select tool.
+        /// </summary>
+        private void SelectBox(IMapLayer layer, double x0, double y0, double x1, double y1)
+        {
+            Select(layer);
+            map.FunctionMode = FunctionMode.Select;
+            Drag(x0, y0, x1, y1);
+        }
+
+        /// <summary>
+        /// Sets a block from the lines the box selects, with the block tool's menu item; returns
+        /// the messages shown.
+        /// </summary>
+        private List<string> Block(string item, double x0, double y0, double x1, double y1)
+        {
+            SelectBox(sketch.LineLayer, x0, y0, x1, y1);
+            Click("Extraction");
+            using (var dialogs = new Dialogs())
+            {
+                Menu<SketchExtractionFunction>(item, x0, y0);
+                return dialogs.Seen;
+            }
+        }
+
+        /// <summary>
+        /// Partitions the blocks of the rows ticked in the partition dialog, optimised or not.
+        /// </summary>
+        private void Partition(bool optimize, params int[] rows)
+        {
+            Select(sketch.AreaLayer);
+            using (new Dialogs(Cells(rows.SelectMany(r => new[] { r, 1, r, optimize ? 2 : 0 }).ToArray())))
+            {
+                Click("GridPartition");
+            }
+        }
+
+        /// <summary>
+        /// Ticks cells (row, column pairs) of the dialog's table.
+        /// </summary>
+        private static Action<Form> Cells(params int[] rowColumns)
+        {
+            return form =>
+            {
+                DataGridView grid = form.Controls.OfType<DataGridView>().Single();
+                for (int i = 0; i < rowColumns.Length; i += 2)
+                {
+                    if (rowColumns[i + 1] > 0)
+                    {
+                        grid.Rows[rowColumns[i]].Cells[rowColumns[i + 1]].Value = true;
+                    }
+                }
+            };
+        }
+
+        private int[] GridCounts(SketchAreaFeature area)
+        {
+            return new[] { sketch.GridLayer.N_G_Feature.TryGetValue(area, out var nodes) ? nodes.Count : 0, sketch.GridLayer.G_N_Feature.TryGetValue(area, out var grids) ? grids.Count : 0 };
+        }
+
+        private string Export(params Action<Form>[] answers)
+        {
+            Select(sketch.MergedGridLayer.GridLayer);
+            using (var dialogs = new Dialogs(answers))
+            {
+                Click("ExportGrid");
+                return string.Join("|", dialogs.Seen);
+            }
+        }
+
+        private void Import(string file, bool structured)
+        {
+            using (new Dialogs(Dialogs.Fill("rbtnStructureless", (!structured).ToString()), Dialogs.File(file)))
+            {
+                Click("ImportGrid");
+            }
+        }
+
         private static double[] XY(IFeature feature)
         {
             return feature.Geometry.Coordinates.SelectMany(c => new[] { c.X, c.Y }).ToArray();
@@ -256,6 +352,99 @@ namespace Tests
                 Menu<MoveVertexFunction>("插值设置", 200, 100);
                 Assert.Equal("请输入大于0的插值数值！", dialogs.Seen[1]);
             }
+        }
+        [Fact]
+        public void QuadrilateralBlockIsPartitionedMergedGivenElevationExportedImportedAndFetched()
+        {
+            Click("Sketch");
+            Square(100, 100, 400, 400, 3);
+
+            Assert.Equal(new[] { "请选择4条边！" }, Block("设置为四边形区块", 90, 90, 250, 410));
+            Assert.Empty(Block("设置为四边形区块", 90, 90, 410, 410));
+            var block = (SketchAreaFeature)sketch.AreaFeatureSet.Features.Single();
+            Assert.Equal(BlockType.Rectangle, block.BlockType);
+            Assert.Equal(4, block.Lines.Count);
+
+            // Boundary setting: I1 on the first side, J1 on the second; the opposite sides follow.
+            SelectBox(sketch.AreaLayer, 250, 250, 250, 250);
+            Assert.True(Enabled("Boundary") && Enabled("GridPartition"));
+            Click("Boundary");
+            using (new Dialogs(Cells(0, 1, 1, 2)))
+            {
+                Menu<BoundaryFunction>("边界设置", 250, 250);
+            }
+            Assert.Equal(new[] { "I1", "J1", "I2", "J2" }, block.Lines.Select(l => l.LineType + block.LineTypeNumbers[l]));
+            Assert.Equal(new[] { "I", "J", "I", "J" }, block.Lines.Select(l => l.DataRow["LineType"]));
+
+            // Partitioned with optimisation, then again without; one undo brings the first grid back.
+            Partition(true, 0);
+            Assert.Equal(new[] { 16, 9 }, GridCounts(block));
+            var first = sketch.GridLayer.N_G_Feature[block].Keys.Select(n => n.Node.Point).OrderBy(c => c.X).ThenBy(c => c.Y).ToList();
+            Partition(false, 0);
+            Assert.Equal(new[] { 16, 9 }, GridCounts(block));
+            Undo();
+            Assert.Equal(new[] { 16, 9 }, GridCounts(block));
+            Assert.Equal(first, sketch.GridLayer.N_G_Feature[block].Keys.Select(n => n.Node.Point).OrderBy(c => c.X).ThenBy(c => c.Y));
+            Undo();
+            Assert.Equal(new[] { 0, 0 }, GridCounts(block));
+            Click("Redo");
+            Assert.Equal(new[] { 16, 9 }, GridCounts(block));
+
+            using (new Dialogs())
+            {
+                Click("MergeGrid");
+            }
+            var merged = sketch.MergedGridLayer;
+            Assert.True(merged.GridFeatureSet.IsGridStructure);
+            Assert.Equal(9, merged.GridFeatureSet.Features.Count);
+
+            // Elevation: loaded, calculated on the merged grid, coloured.
+            string points = Path.Combine(folder, "z.txt");
+            File.WriteAllLines(points, new[] { "0 0 1", "500 0 1", "0 500 6", "500 500 6" });
+            using (new Dialogs(Dialogs.File(points)))
+            {
+                Click("LoadElevation");
+            }
+            Assert.Equal(4, sketch.ElevationFeatureSet.Features.Count);
+            Select(merged.GridLayer);
+            Assert.True(Enabled("CalculateElevation") && Enabled("SetGridElevation") && Enabled("ExportGrid") && Enabled("DrawLine"));
+            Assert.False(Enabled("Edit"));
+            Click("CalculateElevation");
+            Assert.True(merged.GridFeatureSet.IsElevationCalculated);
+            using (new Dialogs())
+            {
+                Click("SetGridElevation");
+            }
+            Assert.True(merged.GridFeatureSet.HasElevationMinValue);
+
+            // Export of the structured grid: corners.inp, the IWIND files, and an empty folder refused.
+            Assert.Contains("请选择输出目录！", Export(null, Refused("tbxPath", "")));
+            Export(null, Dialogs.Fill("tbxPath", folder));
+            Assert.Equal(9, File.ReadAllLines(Path.Combine(folder, "corners.inp")).Length);
+            Export(Dialogs.Fill("rbIWIND", "True"), Dialogs.Fill("tbxPath", folder));
+            Assert.Equal(16, File.ReadAllLines(Path.Combine(folder, "gridext.inp")).Length);
+            Assert.Equal(9, File.ReadAllLines(Path.Combine(folder, "depdat.inp")).Length);
+
+            // The exported grid imported again, cleared, and the clear undone.
+            Import(Path.Combine(folder, "corners.inp"), true);
+            var imported = sketch.ImportedGridLayer;
+            Assert.Equal(9, imported.GridFeatureSet.Features.Count);
+            Click("ClearImportedGrid");
+            Assert.Empty(imported.GridFeatureSet.Features);
+            Undo();
+            Assert.Equal(9, imported.GridFeatureSet.Features.Count);
+
+            // A line fetched between two interpolated points of the first side, and undone.
+            Select(sketch.InterpolateLayer);
+            Assert.True(Enabled("FetchLine"));
+            Click("FetchLine");
+            Tap(200, 102);
+            Tap(398, 100);
+            var fetched = (SketchLineFeature)sketch.LineFeatureSet.Features.Last();
+            Assert.Equal(new[] { 200.0, 100, 300, 100, 400, 100 }, XY(fetched));
+            Assert.Equal(2, fetched.InterpolateValue);
+            Undo();
+            Assert.Equal(4, sketch.LineFeatureSet.Features.Count);
         }
     }
 }

@@ -63,6 +63,11 @@ namespace GridPartition
             this.data.Columns.Add(new DataColumn("优化", typeof(bool)));
             this.dataGridView1.DataSource = this.data.DefaultView;
             this.dataGridView1.Columns[0].ReadOnly = true;
+            // Rows stay in feature order, so a row's index is its block's index.
+            foreach (DataGridViewColumn column in this.dataGridView1.Columns)
+            {
+                column.SortMode = DataGridViewColumnSortMode.NotSortable;
+            }
         }
 
         private void dataGridView1_SelectionChanged(object sender, EventArgs e)
@@ -81,12 +86,13 @@ namespace GridPartition
             this.dataGridView1.EndEdit();
             this.SelectedAreaFeatureIndexes.Clear();
             this.SelectedAreaFeatureOptimizations.Clear();
-            for (int i = 0; i < this.data.Rows.Count; i++)
+            for (int i = 0; i < this.dataGridView1.Rows.Count; i++)
             {
-                if (true.Equals(this.data.Rows[i][1]))
+                DataGridViewRow row = this.dataGridView1.Rows[i];
+                if (true.Equals(row.Cells[1].Value))
                 {
                     this.SelectedAreaFeatureIndexes.Add(i);
-                    this.SelectedAreaFeatureOptimizations.Add(true.Equals(this.data.Rows[i][2]));
+                    this.SelectedAreaFeatureOptimizations.Add(true.Equals(row.Cells[2].Value));
                 }
             }
             if (this.SelectedAreaFeatureIndexes.Count == 0)
