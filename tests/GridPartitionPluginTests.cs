@@ -446,5 +446,98 @@ namespace Tests
             Undo();
             Assert.Equal(4, sketch.LineFeatureSet.Features.Count);
         }
+        [Fact]
+        public void BlocksWithHolesAndSingleBoundariesArePartitionedMergedUnstructuredAndExported()
+        {
+            Click("Sketch");
+            Square(100, 100, 400, 400, 3);
+            Square(500, 100, 900, 500, 4);
+            // The hole: two lines, the second ending snapped onto the first one's start.
+            Select(sketch.LineLayer);
+            Draw(650, 250, 750, 250, 750, 350);
+            Draw(750, 350, 650, 350, 652, 252);
+            Click("Edit");
+            Interpolate(700, 250, "rbUserPoints", "True");
+            Interpolate(700, 350, "rbUserPoints", "True");
+
+            Assert.Equal(new[] { "请选择封闭的无结构四边形！" }, Block("设置为无结构四边形区块", 490, 90, 600, 510));
+            Assert.Empty(Block("设置为无结构四边形区块", 490, 90, 910, 510));
+            Assert.Empty(Block("设置为三角形区块", 490, 90, 910, 510));
+            Assert.Empty(Block("设置为无结构四边形区块", 90, 90, 410, 410));
+            Assert.Empty(Block("设置为三角形区块", 90, 90, 410, 410));
+            var blocks = sketch.AreaFeatureSet.Features.Cast<SketchAreaFeature>().ToList();
+            Assert.Equal(new[] { "Rectangle_Structureless", "Triangle", "Rectangle_Structureless", "Triangle" }, blocks.Select(b => b.BlockType.ToString()));
+            Assert.Equal(1, ((NetTopologySuite.Geometries.Polygon)blocks[0].Geometry).NumInteriorRings);
+
+            // Only a structured quadrilateral takes a boundary setting.
+            SelectBox(sketch.AreaLayer, 750, 450, 750, 450);
+            Click("Boundary");
+            using (var dialogs = new Dialogs())
+            {
+                Menu<BoundaryFunction>("边界设置", 750, 450);
+                Assert.Equal("只有有结构四边形才能设置边界！", dialogs.Seen.Single());
+            }
+
+            Partition(true, 0, 1);
+            Partition(false, 2, 3);
+            var cellSizes = blocks.Select(b => sketch.GridLayer.G_N_Feature[b].Values.Select(n => n.Count).Distinct().Single()).ToList();
+            Assert.Equal(new[] { 4, 3, 4, 3 }, cellSizes);
+            Assert.All(blocks.Take(2), b => Assert.DoesNotContain(sketch.GridLayer.N_G_Feature[b].Keys, n => n.Node.Point.X > 650 && n.Node.Point.X < 750 && n.Node.Point.Y > 250 && n.Node.Point.Y < 350));
+
+            // The single-boundary partitions of the sketch group on the same blocks.
+            sketch.GridPartion_Rectangle_Structureless(blocks[2], false);
+            sketch.GridPartion_Triangle(blocks[3], false);
+            Assert.All(sketch.GridLayer.G_N_Feature[blocks[2]].Values, n => Assert.Equal(4, n.Count));
+            Assert.All(sketch.GridLayer.G_N_Feature[blocks[3]].Values, n => Assert.Equal(3, n.Count));
+
+            using (new Dialogs())
+            {
+                Click("MergeGrid");
+            }
+            var merged = sketch.MergedGridLayer;
+            Assert.False(merged.GridFeatureSet.IsGridStructure);
+            Assert.Contains(merged.G_N_Feature.Values, n => n.Count == 3);
+
+            Export(null, Dialogs.Fill("tbxPath", folder));
+            Assert.True(File.Exists(Path.Combine(folder, "rectangle.mesh")) && File.Exists(Path.Combine(folder, "triangle.mesh")));
+            string text = Path.Combine(folder, "grid.txt");
+            Assert.Contains("请选择输出文件！", Export(Refused("rbFile", "True")));
+            Assert.EndsWith("导出成功！", Export(Dialogs.Fill("rbFile", "True", "tbxFile", text)));
+            Import(text, false);
+            Assert.Equal(merged.GridFeatureSet.Features.Count, sketch.ImportedGridLayer.GridFeatureSet.Features.Count);
+            Assert.False(sketch.ImportedGridLayer.GridFeatureSet.IsGridStructure);
+        }
+
+        [Fact]
+        public void MergedCellIsDrawnAndItsNodeDraggedAndToolsFollowTheLayerUntilTheHostCloses()
+        {
+            Click("Sketch");
+            var merged = sketch.MergedGridLayer;
+            Select(merged.GridLayer);
+            Assert.Equal(3, Draw(100, 100, 200, 100, 200, 200).Geometry.NumPoints - 1);
+            Draw(200, 100, 300, 100, 300, 200, 200, 200);
+            Assert.Equal(2, merged.GridFeatureSet.Features.Count);
+            Assert.Equal(5, merged.NodeFeatureSet.Features.Count);
+            Assert.Equal(Operator.AddMergedGrid, UndoRedoManagement.Instance.UndoList.Peek().Operator);
+
+            Select(merged.NodeLayer);
+            Assert.True(Enabled("Edit") && Enabled("ExportGrid"));
+            Assert.False(Enabled("DrawLine"));
+            Click("Edit");
+            Drag(200, 200, 210, 250);
+            Assert.All(merged.GridFeatureSet.Features, f => Assert.Contains(f.Geometry.Coordinates, c => c.X == 210 && c.Y == 250));
+            Undo();
+            Assert.All(merged.GridFeatureSet.Features, f => Assert.Contains(f.Geometry.Coordinates, c => c.X == 200 && c.Y == 200));
+            Undo();
+            Assert.Single(merged.GridFeatureSet.Features);
+
+            var layers = new IMapLayer[] { sketch.LineLayer, sketch.AreaLayer, sketch.InterpolateLayer, sketch.OriginalLayer, sketch.ElevationLayer };
+            var keys = new[] { "DrawLine", "Edit", "FetchLine", "Extraction", "Boundary", "GridPartition", "MergeGrid", "ExportGrid", "Undo" };
+            var enabled = layers.Select(l => { Select(l); return string.Concat(keys.Select(k => Enabled(k) ? "1" : "0")); });
+            Assert.Equal(new[] { "110100101", "000011101", "001000101", "000000101", "000000101" }, enabled);
+
+            app.DeactivateExtensions();
+            Assert.Empty(header.Items);
+        }
     }
 }
