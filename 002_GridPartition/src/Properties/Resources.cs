@@ -3,19 +3,13 @@ using System.Drawing;
 namespace GridPartition.Properties
 {
     /// <summary>
-    /// The tool-strip images of the plug-in: blank 16x16 placeholders made in code, framed so the
-    /// buttons can be seen.
+    /// The tool-strip images of the plug-in: blank 16x16 placeholders made in code.
     /// </summary>
     internal static class Resources
     {
         private static Bitmap Blank()
         {
-            Bitmap bitmap = new Bitmap(16, 16);
-            using (Graphics graphics = Graphics.FromImage(bitmap))
-            {
-                graphics.DrawRectangle(Pens.Gray, 1, 1, 13, 13);
-            }
-            return bitmap;
+            return new Bitmap(16, 16);
         }
 
         internal static Bitmap sketch { get { return Blank(); } }
