@@ -1,0 +1,38 @@
+using System.Drawing;
+
+namespace GridPartition.Properties
+{
+    /// <summary>
+    /// The tool-strip images of the plug-in: blank 16x16 placeholders made in code, framed so the
+    /// buttons can be seen.
+    /// </summary>
+    internal static class Resources
+    {
+        private static Bitmap Blank()
+        {
+            Bitmap bitmap = new Bitmap(16, 16);
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.DrawRectangle(Pens.Gray, 1, 1, 13, 13);
+            }
+            return bitmap;
+        }
+
+        internal static Bitmap sketch { get { return Blank(); } }
+        internal static Icon drawline { get { return Icon.FromHandle(Blank().GetHicon()); } }
+        internal static Bitmap move { get { return Blank(); } }
+        internal static Bitmap fetchline { get { return Blank(); } }
+        internal static Bitmap extraction { get { return Blank(); } }
+        internal static Bitmap boundary { get { return Blank(); } }
+        internal static Bitmap gridpartition { get { return Blank(); } }
+        internal static Bitmap mergegrid { get { return Blank(); } }
+        internal static Bitmap elevation { get { return Blank(); } }
+        internal static Bitmap calculateelevation { get { return Blank(); } }
+        internal static Bitmap setgridelevation { get { return Blank(); } }
+        internal static Bitmap exportgrid { get { return Blank(); } }
+        internal static Bitmap importgrid { get { return Blank(); } }
+        internal static Bitmap clearimportedgrid { get { return Blank(); } }
+        internal static Bitmap undo { get { return Blank(); } }
+        internal static Bitmap redo { get { return Blank(); } }
+    }
+}
