@@ -37,7 +37,7 @@ namespace DotSpatial.Controls
     {
         public AppManager()
         {
-            SerializationManager = new SerializationManager();
+            SerializationManager = new SerializationManager(this);
             Extensions = new List<Extension>();
         }
 
