@@ -22,7 +22,7 @@ namespace Tests
     /// dialogs answered as a user would. One map unit is one pixel.
     /// </summary>
     [Collection("ModelProgram")]
-    public class GridPartitionPluginTests : IDisposable
+    public partial class GridPartitionPluginTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "plugin-" + Guid.NewGuid().ToString("N"));
         private readonly TestMap map = new TestMap { Size = new Size(1000, 1000) };

@@ -2,7 +2,6 @@ using DotSpatial.Controls;
 using DotSpatial.Controls.Header;
 using DotSpatial.Data;
 using GridPartition;
-using ModelManagement;
 using NetTopologySuite.Geometries;
 using SketchLibrary;
 using System;
@@ -17,139 +16,95 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The sketch saved with the project and opened again, through the host's path: an AppManager
-    /// with the plug-in activated, SaveProject, then a fresh AppManager, map and ID counters, and
-    /// OpenProject.
+    /// The sketch saved with the project and opened again in a fresh start (a new AppManager, map
+    /// and plug-in, and new ID counters), as the host's File menu does it.
     /// </summary>
-    [Collection("ModelProgram")]
-    public class ProjectTests : IDisposable
+    public partial class GridPartitionPluginTests
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "project-" + Guid.NewGuid().ToString("N"));
-        private ToolStrip header;
-
-        public ProjectTests()
-        {
-            Directory.CreateDirectory(folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
-        }
-
-        /// <summary>
-        /// The host's start: the map, the header and the plug-in activated, as LoadExtensions does.
-        /// </summary>
-        private AppManager Start()
-        {
-            header = new ToolStrip();
-            var app = new AppManager { Map = new Map(), HeaderControl = new ToolStripHeaderControl(header) };
-            var plugin = new GridPartitionPlugin { App = app };
-            app.Extensions.Add(plugin);
-            plugin.Activate();
-            return app;
-        }
-
-        /// <summary>
-        /// A drawn line interpolated by count, as the edit tool hands it to the sketch.
-        /// </summary>
-        private static SketchLineFeature Line(SketchMapGroup sketch, params double[] xy)
-        {
-            var line = SketchLibraryTests.DrawLine(sketch, xy);
-            var di = new UndoRedoDataItem_LineInterpolated { Item = line, Operator = Operator.Interpolate };
-            line.InterpolateType = InterpolateType.InterpolateCountApplyEveryLine;
-            line.InterpolateValue = 4;
-            sketch.DealLineInterpolated(line, di);
-            UndoRedoManagement.Instance.Add(di);
-            return line;
-        }
-
         /// <summary>
         /// Each layer of the tree with its data set's type, then each feature's type, normalized
-        /// geometry (a shapefile keeps shells clockwise) and attribute row.
+        /// geometry (a shapefile keeps shells clockwise) and attribute row; the line vertices are
+        /// made anew from the lines when a sketch is opened, so their IDs are left out.
         /// </summary>
-        private static IEnumerable<string> Dump(IEnumerable<IMapLayer> layers)
+        private static List<string> Dump(IEnumerable<IMapLayer> layers)
         {
             return layers.SelectMany(layer => new[] { layer.LegendText + " " + (layer as IFeatureLayer)?.DataSet.GetType().Name }.Concat(
                 layer is MapGroup group ? Dump(group.Layers) : ((IFeatureLayer)layer).DataSet.Features.Select(f => f.GetType().Name + " " +
-                    string.Join(" ", f.Geometry.Normalized().Coordinates.Select(c => c.X + "," + c.Y + "," + c.Z)) + " | " + string.Join(";", f.DataRow.ItemArray)))).ToList();
+                    string.Join(" ", f.Geometry.Normalized().Coordinates.Select(c => c.X + "," + c.Y + "," + c.Z)) + " | " +
+                    string.Join(";", f.DataRow.ItemArray.Skip(f.ParentFeatureSet is SketchOriginalPointShapefile ? 1 : 0))))).ToList();
         }
 
         [Fact]
         public void SketchSavedWithTheProjectComesBackInAFreshStart()
         {
-            var app = Start();
-            header.Items["GridPartition_Sketch"].PerformClick();
-            var sketch = app.Map.Layers.OfType<SketchMapGroup>().Single();
-            var lines = new[] { Line(sketch, 0, 0, 4, 0), Line(sketch, 4, 0, 4, 2), Line(sketch, 4, 2, 0, 2), Line(sketch, 0, 2, 0, 0) };
-            // The block as the extraction tool makes it, with its boundary set as BoundaryForm does.
-            var area = new SketchAreaFeature(new[] { new Coordinate(0, 0), new Coordinate(4, 0), new Coordinate(4, 2), new Coordinate(0, 2), new Coordinate(0, 0) });
-            sketch.AreaFeatureSet.Features.Add(area);
-            area.BlockType = BlockType.Rectangle;
-            area.DataRow["ID"] = ElementID.Instance.AreaID;
-            area.DataRow["Name"] = "四边形1";
-            area.DataRow["Lines"] = string.Join(",", lines.Select(l => l.DataRow["ID"]));
-            int[] numbers = { 2, 2, 1, 1 };
-            for (int i = 0; i < 4; i++)
+            Click("Sketch");
+            Square(100, 100, 400, 400, 3);
+            Block("设置为四边形区块", 90, 90, 410, 410);
+            SelectBox(sketch.AreaLayer, 250, 250, 250, 250);
+            Click("Boundary");
+            using (new Dialogs(Cells(0, 1, 1, 2)))
             {
-                area.Lines.Add(lines[i]);
-                area.LineTypeNumbers[lines[i]] = numbers[i];
-                lines[i].LineType = i % 2 == 0 ? "I" : "J";
+                Menu<BoundaryFunction>("边界设置", 250, 250);
             }
-            area.DataRow["F4"] = string.Join(",", numbers);
-            sketch.GridPartion_Rectangle(area, false);
-            using (new Dialogs())
+            Partition(false, 0);
+            string points = Path.Combine(folder, "z.txt"), inp = Path.Combine(folder, "grid.inp");
+            File.WriteAllLines(points, new[] { "0 0 1", "500 0 1", "0 500 6", "500 500 6" });
+            File.WriteAllLines(inp, new[] { "I J corners", "1 1 500 100 600 100 600 200 500 200", "2 1 600 100 700 100 700 200 600 200" });
+            using (new Dialogs(null, Dialogs.File(points)))
             {
-                sketch.MergeGrid();
+                Click("MergeGrid");
+                Click("LoadElevation");
             }
-            string points = Path.Combine(folder, "z.txt");
-            File.WriteAllLines(points, Enumerable.Range(0, 15).Select(k => k % 5 + " " + k / 5 + " " + (k % 5 + 10 * (k / 5))));
-            using (new Dialogs(Dialogs.File(points), Dialogs.Fill("tbxMin", "6", "tbxMax", "8")))
+            Select(sketch.MergedGridLayer.GridLayer);
+            Click("CalculateElevation");
+            using (new Dialogs(Dialogs.Fill("tbxMin", "2", "tbxMax", "5")))
             {
-                sketch.LoadElevation();
-                sketch.MergedGridLayer.CalculateElevation();
-                sketch.MergedGridLayer.SetGridElevation();
+                Click("SetGridElevation");
             }
-            string inp = Path.Combine(folder, "grid.inp");
-            File.WriteAllLines(inp, new[] { "I J corners", "1 1 5 0 6 0 6 1 5 1", "2 1 6 0 7 0 7 1 6 1" });
-            using (new Dialogs(null, Dialogs.File(inp)))
-            {
-                sketch.ImportedGridLayer.ImportGrid();
-            }
+            Import(inp, true);
             string saved = Path.Combine(folder, "saved.txt"), project = Path.Combine(folder, "工程.gpproj");
             sketch.MergedGridLayer.ExportGrid(saved, true, true, true, true, false);
-            var before = Dump(app.Map.Layers);
+            var before = Dump(map.Layers);
+            var sets = new IFeatureSet[] { sketch.GridLayer.GridFeatureSet, sketch.MergedGridLayer.GridFeatureSet, sketch.LineFeatureSet };
+            var next = sets.Select(set => set.Features.Max(f => (int)f.DataRow["ID"]) + 1).ToList();
             using (var dialogs = new Dialogs())
             {
                 app.SerializationManager.SaveProject(project);
                 Assert.Equal("保存成功！", dialogs.Seen.Single());
             }
 
+            // A fresh start: new ID counters, a new map and the plug-in activated on a new AppManager.
             typeof(ElementID).GetField("_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            app = Start();
-            app.SerializationManager.OpenProject(project);
-            var back = app.Map.Layers.OfType<SketchMapGroup>().Single();
-            Assert.Equal(before, Dump(app.Map.Layers));
-            Assert.Empty(UndoRedoManagement.Instance.UndoList);
-            Assert.Empty(UndoRedoManagement.Instance.RedoList);
-            var backArea = (SketchAreaFeature)back.AreaFeatureSet.Features.Single();
-            Assert.Equal(back.LineFeatureSet.Features, backArea.Lines);
-            Assert.Equal(numbers, backArea.Lines.Select(l => backArea.LineTypeNumbers[l]));
-            Assert.True(back.MergedGridLayer.GridFeatureSet.IsElevationCalculated);
-            Assert.Equal(6.0, back.MergedGridLayer.GridFeatureSet.ElevationMinValue);
-
-            string exported = Path.Combine(folder, "exported.txt");
-            back.MergedGridLayer.ExportGrid(exported, true, true, true, true, false);
-            Assert.Equal(File.ReadAllLines(saved), File.ReadAllLines(exported));
-            back.GridPartion_Rectangle(backArea, false);
-            using (new Dialogs(Dialogs.Fill("chbxImportedGrid", "True")))
+            using (Map fresh = new Map())
             {
-                back.MergeGrid();
+                var start = new AppManager { Map = fresh, HeaderControl = new ToolStripHeaderControl(new ToolStrip()) };
+                new GridPartitionPlugin { App = start }.Activate();
+                start.SerializationManager.OpenProject(project);
+                Assert.Equal(before, Dump(fresh.Layers));
+                Assert.Empty(UndoRedoManagement.Instance.UndoList);
+                Assert.Empty(UndoRedoManagement.Instance.RedoList);
+
+                var back = (SketchMapGroup)fresh.Layers.Single();
+                var block = (SketchAreaFeature)back.AreaFeatureSet.Features.Single();
+                Assert.Equal(back.LineFeatureSet.Features, block.Lines);
+                Assert.Equal(new[] { 1, 1, 2, 2 }, block.Lines.Select(l => block.LineTypeNumbers[l]));
+                Assert.Equal(2.0, back.MergedGridLayer.GridFeatureSet.ElevationMinValue);
+                string exported = Path.Combine(folder, "exported.txt");
+                back.MergedGridLayer.ExportGrid(exported, true, true, true, true, false);
+                Assert.Equal(File.ReadAllLines(saved), File.ReadAllLines(exported));
+
+                // The block partitioned and merged again with the imported grid: new IDs follow the saved ones.
+                back.GridPartion_Rectangle(block, false);
+                using (new Dialogs(Dialogs.Fill("chbxImportedGrid", "True")))
+                {
+                    back.MergeGrid();
+                }
+                var line = new SketchLineFeature(new LineString(new[] { new Coordinate(0, 0), new Coordinate(50, 0) }));
+                back.LineFeatureSet.Features.Add(line);
+                back.DealFeatureAdded(line);
+                Assert.Equal(11, back.MergedGridLayer.G_N_Feature.Count);
+                Assert.Equal(next, new[] { back.GridLayer.G_N_Feature[block].Keys.Min(g => g.ID), back.MergedGridLayer.G_N_Feature.Keys.Min(g => g.ID), (int)line.DataRow["ID"] });
             }
-            Assert.Equal(18, back.MergedGridLayer.G_N_Feature.Count);
-            Assert.Equal(17, back.MergedGridLayer.G_N_Feature.Keys.Min(g => g.ID));
-            Assert.Equal(17, back.GridLayer.G_N_Feature[backArea].Keys.Min(g => g.ID));
-            Assert.Equal(5, Convert.ToInt32(SketchLibraryTests.DrawLine(back, 10, 10, 12, 10).DataRow["ID"]));
         }
     }
 }

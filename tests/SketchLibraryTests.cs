@@ -69,7 +69,7 @@ namespace Tests
         /// A line drawn on the line layer: the draw function adds it to the set and raises
         /// FeatureAdded, which the plug-in hands to DealFeatureAdded.
         /// </summary>
-        internal static SketchLineFeature DrawLine(SketchMapGroup sketch, params double[] xy)
+        private SketchLineFeature DrawLine(params double[] xy)
         {
             var line = new SketchLineFeature(new LineString(Enumerable.Range(0, xy.Length / 2).Select(k => new Coordinate(xy[2 * k], xy[2 * k + 1])).ToArray()));
             sketch.LineFeatureSet.Features.Add(line);
@@ -117,7 +117,7 @@ namespace Tests
         [Fact]
         public void DrawnLineGetsItsIdAndPointsAndUndoRedoTakesThemAwayAndBack()
         {
-            var line = DrawLine(sketch, 0, 0, 1, 0, 2, 1);
+            var line = DrawLine(0, 0, 1, 0, 2, 1);
             int id = Convert.ToInt32(line.DataRow["ID"]);
             var points = sketch.OriginalPointFeatureSet.Features.Where(f => Convert.ToInt32(f.DataRow["LineID"]) == id).OrderBy(f => f.DataRow["PointType"]).ToList();
             Assert.Equal(new[] { 0.0, 0, 2, 1, 1, 0 }, XY(points));
@@ -140,7 +140,7 @@ namespace Tests
         [Fact]
         public void LineInterpolatedByTheProgramShowsItsPointsAndUndoRestoresTheLine()
         {
-            var line = DrawLine(sketch, 0, 0, 10, 0);
+            var line = DrawLine(0, 0, 10, 0);
             var di = new UndoRedoDataItem_LineInterpolated { Item = line, Operator = Operator.Interpolate, InterpolateType = (int)line.InterpolateType };
             line.InterpolateType = InterpolateType.InterpolateCountApplyEveryLine;
             line.InterpolateValue = 5;
