@@ -6,6 +6,9 @@ export MONO_IOMAP=all
 dotnet build GridPartition.sln -nologo -v q || exit 1
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 results=$(mktemp -d)
+# Mono's file dialogs open on the Desktop folder and complain while it is missing.
+export HOME="$results"
+mkdir -p "$HOME/Desktop"
 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Debug/net48/tests.dll -noshadow -xml "$results/results.xml" "$@"
 code=$?
 passed=$(grep -o 'passed="[0-9]*"' "$results/results.xml" 2>/dev/null | head -1 | tr -dc 0-9)
