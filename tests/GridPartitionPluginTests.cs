@@ -376,7 +376,8 @@ namespace Tests
             Assert.Equal(new[] { "I1", "J1", "I2", "J2" }, block.Lines.Select(l => l.LineType + block.LineTypeNumbers[l]));
             Assert.Equal(new[] { "I", "J", "I", "J" }, block.Lines.Select(l => l.DataRow["LineType"]));
 
-            // Partitioned with optimisation, then again without; one undo brings the first grid back.
+            // Partitioned with optimisation, then again without; one undo brings the first grid
+            // back, the next takes it off the layer, and two redos bring the second grid alone.
             Partition(true, 0);
             Assert.Equal(new[] { 16, 9 }, GridCounts(block));
             var first = sketch.GridLayer.N_G_Feature[block].Keys.Select(n => n.Node.Point).OrderBy(c => c.X).ThenBy(c => c.Y).ToList();
@@ -387,8 +388,13 @@ namespace Tests
             Assert.Equal(first, sketch.GridLayer.N_G_Feature[block].Keys.Select(n => n.Node.Point).OrderBy(c => c.X).ThenBy(c => c.Y));
             Undo();
             Assert.Equal(new[] { 0, 0 }, GridCounts(block));
+            Assert.Empty(sketch.GridLayer.NodeFeatureSet.Features.Concat(sketch.GridLayer.GridFeatureSet.Features));
+            Click("Redo");
             Click("Redo");
             Assert.Equal(new[] { 16, 9 }, GridCounts(block));
+            Assert.Equal(16, sketch.GridLayer.NodeFeatureSet.Features.Select(f => f.DataRow["ID"]).Distinct().Count());
+            Assert.Equal(9, sketch.GridLayer.GridFeatureSet.Features.Select(f => f.DataRow["ID"]).Distinct().Count());
+            Assert.Equal(25, sketch.GridLayer.NodeFeatureSet.Features.Count + sketch.GridLayer.GridFeatureSet.Features.Count);
 
             using (new Dialogs())
             {

@@ -67,37 +67,29 @@ namespace SketchLibrary {
                         List<IFeature> allNodes = temp.OriginalNodeFeatures[oldFeature];
                         temp.OriginalNodeFeatures[newFeature] = allNodes;
                         temp.OriginalNodeFeatures.Remove(oldFeature);
-                        // A key may also appear inside its own list, so the list contents are
-                        // scanned after the key is moved.
-                        for (int i = 0; i < allNodes.Count; ++i) {
-                            if (allNodes[i] == oldFeature) allNodes[i] = newFeature;
-                        }
                     }
                     if (temp.NodeFeatures.ContainsKey(oldFeature)) {
                         List<IFeature> allNodes = temp.NodeFeatures[oldFeature];
                         temp.NodeFeatures[newFeature] = allNodes;
                         temp.NodeFeatures.Remove(oldFeature);
-                        for (int i = 0; i < allNodes.Count; ++i) {
-                            if (allNodes[i] == oldFeature) allNodes[i] = newFeature;
-                        }
                     }
 
                     if (temp.OriginalGridFeatures.ContainsKey(oldFeature)) {
                         List<IFeature> allGrids = temp.OriginalGridFeatures[oldFeature];
                         temp.OriginalGridFeatures[newFeature] = allGrids;
                         temp.OriginalGridFeatures.Remove(oldFeature);
-                        for (int i = 0; i < allGrids.Count; ++i) {
-                            if (allGrids[i] == oldFeature) allGrids[i] = newFeature;
-                        }
                     }
                     if (temp.GridFeatures.ContainsKey(oldFeature)) {
                         List<IFeature> allGrids = temp.GridFeatures[oldFeature];
                         temp.GridFeatures[newFeature] = allGrids;
                         temp.GridFeatures.Remove(oldFeature);
-                        for (int i = 0; i < allGrids.Count; ++i) {
-                            if (allGrids[i] == oldFeature) allGrids[i] = newFeature;
-                        }
                     }
+                    // A feature stands in the lists under any key (the nodes and cells of a
+                    // block's grid), so every list of the four dictionaries is scanned.
+                    foreach (var features in new[] { temp.OriginalNodeFeatures, temp.NodeFeatures, temp.OriginalGridFeatures, temp.GridFeatures })
+                        foreach (List<IFeature> list in features.Values)
+                            for (int i = 0; i < list.Count; ++i)
+                                if (list[i] == oldFeature) list[i] = newFeature;
                 } else if (item is UndoRedoDataItem_LineInterpolated) {
                     UndoRedoDataItem_LineInterpolated temp2 = item as UndoRedoDataItem_LineInterpolated;
                     // Only the nested entries in OtherLineInterpolated are patched here; the
@@ -208,35 +200,29 @@ namespace SketchLibrary {
                         List<IFeature> allNodes = temp.OriginalNodeFeatures[oldFeature];
                         temp.OriginalNodeFeatures[newFeature] = allNodes;
                         temp.OriginalNodeFeatures.Remove(oldFeature);
-                        for (int i = 0; i < allNodes.Count; ++i) {
-                            if (allNodes[i] == oldFeature) allNodes[i] = newFeature;
-                        }
                     }
                     if (temp.NodeFeatures.ContainsKey(oldFeature)) {
                         List<IFeature> allNodes = temp.NodeFeatures[oldFeature];
                         temp.NodeFeatures[newFeature] = allNodes;
                         temp.NodeFeatures.Remove(oldFeature);
-                        for (int i = 0; i < allNodes.Count; ++i) {
-                            if (allNodes[i] == oldFeature) allNodes[i] = newFeature;
-                        }
                     }
 
                     if (temp.OriginalGridFeatures.ContainsKey(oldFeature)) {
                         List<IFeature> allGrids = temp.OriginalGridFeatures[oldFeature];
                         temp.OriginalGridFeatures[newFeature] = allGrids;
                         temp.OriginalGridFeatures.Remove(oldFeature);
-                        for (int i = 0; i < allGrids.Count; ++i) {
-                            if (allGrids[i] == oldFeature) allGrids[i] = newFeature;
-                        }
                     }
                     if (temp.GridFeatures.ContainsKey(oldFeature)) {
                         List<IFeature> allGrids = temp.GridFeatures[oldFeature];
                         temp.GridFeatures[newFeature] = allGrids;
                         temp.GridFeatures.Remove(oldFeature);
-                        for (int i = 0; i < allGrids.Count; ++i) {
-                            if (allGrids[i] == oldFeature) allGrids[i] = newFeature;
-                        }
                     }
+                    // A feature stands in the lists under any key (the nodes and cells of a
+                    // block's grid), so every list of the four dictionaries is scanned.
+                    foreach (var features in new[] { temp.OriginalNodeFeatures, temp.NodeFeatures, temp.OriginalGridFeatures, temp.GridFeatures })
+                        foreach (List<IFeature> list in features.Values)
+                            for (int i = 0; i < list.Count; ++i)
+                                if (list[i] == oldFeature) list[i] = newFeature;
                 } else if (item is UndoRedoDataItem_LineInterpolated) {
                     UndoRedoDataItem_LineInterpolated temp2 = item as UndoRedoDataItem_LineInterpolated;
                     foreach(UndoRedoDataItem_LineInterpolated temp in temp2.OtherLineInterpolated) {
