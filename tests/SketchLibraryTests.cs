@@ -314,6 +314,15 @@ namespace Tests
             var colour = new ElevationColor { MinValue = 6, MaxValue = 8 };
             var fills = grid.G_N_Feature.Keys.OrderBy(g => g.Grid.I).Select(g => ((PolygonCategory)grid.GridLayer.GetCategory(g)).Symbolizer.Patterns[0].FillColor).ToList();
             Assert.Equal(new[] { 6, 6.5, 7.5, 8 }.Select(colour.GetColor), fills);
+
+            // A new merge puts a grid without elevation on the layer.
+            using (var dialogs = new Dialogs())
+            {
+                sketch.MergeGrid();
+                grid.SetGridElevation();
+                Assert.Equal("网格尚未计算高程，请先计算高程！", dialogs.Seen.Last());
+            }
+            Assert.False(grid.GridFeatureSet.IsElevationCalculated);
         }
 
         [Fact]

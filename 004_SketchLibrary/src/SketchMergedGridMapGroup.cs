@@ -354,6 +354,7 @@ namespace SketchLibrary
         public void DisplayGrids(List<GridNode> nodes, List<Grid> grids)
         {
             ClearGrid();
+            GridFeatureSet.IsElevationCalculated = false;
 
             Dictionary<int, SketchMergedGridNodeFeature> nodeFeatures = new Dictionary<int, SketchMergedGridNodeFeature>();
             foreach (GridNode node in nodes.OrderBy(item => item.NO))
