@@ -207,11 +207,13 @@ namespace DotSpatial.Controls
             {
                 Selection.Features.Add(feature);
             }
+            (parent as MapGroup)?.ParentMapFrame?.Invalidate();
         }
 
         public void ClearSelection()
         {
             Selection.Features.Clear();
+            (parent as MapGroup)?.ParentMapFrame?.Invalidate();
         }
 
         public void RemoveSelectedFeatures()
