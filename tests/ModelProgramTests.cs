@@ -3,6 +3,7 @@ using ModelManagement;
 using NetTopologySuite.Geometries;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -87,6 +88,22 @@ namespace Tests
             var moved = nodes.Where(n => !smoothNodes.Single(s => s.NO == n.NO).Point.Equals2D(n.Point)).Select(n => n.Point).ToList();
             Assert.Equal(2, moved.Count);
             Assert.All(moved, p => Assert.True(p.X > 0 && p.X < 2 && p.Y > 0 && p.Y < 3));
+
+            // Run again without optimization, under a culture with a decimal comma: the program's
+            // own output is read, with its dot decimals.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                model.Optimization = false;
+                model.Run();
+                model.GetResult(out List<GridNode> again, out _);
+                Assert.Equal(nodes.Select(n => n.Point), again.Select(n => n.Point));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using GeoAPI.Geometries;
 using ModelManagement.Templates;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -81,7 +82,7 @@ namespace ModelManagement
                     {
                         // A value that fails to parse leaves that point's Z unchanged rather than
                         // aborting the whole read.
-                        points[row].Z = Convert.ToDouble(tmpValues[2]);
+                        points[row].Z = Convert.ToDouble(tmpValues[2], CultureInfo.InvariantCulture);
                     }
                     catch
                     {

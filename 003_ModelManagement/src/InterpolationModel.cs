@@ -2,6 +2,7 @@ using GeoAPI.Geometries;
 using ModelManagement.Templates;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using static ModelManagement.Templates.A3;
 
@@ -150,8 +151,8 @@ namespace ModelManagement
                         double x, y;
                         try
                         {
-                            x = Convert.ToDouble(tmpValues[0]);
-                            y = Convert.ToDouble(tmpValues[1]);
+                            x = Convert.ToDouble(tmpValues[0], CultureInfo.InvariantCulture);
+                            y = Convert.ToDouble(tmpValues[1], CultureInfo.InvariantCulture);
                         }
                         catch
                         {

@@ -3,6 +3,7 @@ using GridLibrary;
 using ModelManagement.Templates;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -100,14 +101,14 @@ namespace ModelManagement
                     {
                         int i = Convert.ToInt32(tmpValues[0]);
                         int j = Convert.ToInt32(tmpValues[1]);
-                        double x1 = Convert.ToDouble(tmpValues[2]);
-                        double y1 = Convert.ToDouble(tmpValues[3]);
-                        double x2 = Convert.ToDouble(tmpValues[4]);
-                        double y2 = Convert.ToDouble(tmpValues[5]);
-                        double x3 = Convert.ToDouble(tmpValues[6]);
-                        double y3 = Convert.ToDouble(tmpValues[7]);
-                        double x4 = Convert.ToDouble(tmpValues[8]);
-                        double y4 = Convert.ToDouble(tmpValues[9]);
+                        double x1 = Convert.ToDouble(tmpValues[2], CultureInfo.InvariantCulture);
+                        double y1 = Convert.ToDouble(tmpValues[3], CultureInfo.InvariantCulture);
+                        double x2 = Convert.ToDouble(tmpValues[4], CultureInfo.InvariantCulture);
+                        double y2 = Convert.ToDouble(tmpValues[5], CultureInfo.InvariantCulture);
+                        double x3 = Convert.ToDouble(tmpValues[6], CultureInfo.InvariantCulture);
+                        double y3 = Convert.ToDouble(tmpValues[7], CultureInfo.InvariantCulture);
+                        double x4 = Convert.ToDouble(tmpValues[8], CultureInfo.InvariantCulture);
+                        double y4 = Convert.ToDouble(tmpValues[9], CultureInfo.InvariantCulture);
 
                         // Cells are numbered 1, 2, 3 in read order; the cell is added before its
                         // corners are parsed, but a parse failure happens earlier, so no

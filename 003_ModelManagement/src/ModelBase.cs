@@ -16,6 +16,9 @@ namespace ModelManagement
         protected string exeFileName;
         protected string inputFileName;
         protected string outputFileName;
+        // The program's own output file; after an optimized run outputFileName names the
+        // optimizer's file instead.
+        protected readonly string programOutputFileName;
 
         public ModelBase(string exeFile, string inputFileName, string outputFileName)
         {
@@ -27,6 +30,7 @@ namespace ModelManagement
             this.exeFile = exeFile;
             this.inputFileName = inputFileName;
             this.outputFileName = outputFileName;
+            this.programOutputFileName = outputFileName;
 
             // 文件 exe 所在的路径
             this.exePath = Path.GetDirectoryName(exeFile);
@@ -73,6 +77,7 @@ namespace ModelManagement
             process.Start();
             // Blocks until the external program exits, with no timeout.
             process.WaitForExit();
+            process.Dispose();
         }
 
         /// <summary>
@@ -101,6 +106,7 @@ namespace ModelManagement
             process.StartInfo.UseShellExecute = false;
             process.Start();
             process.WaitForExit();
+            process.Dispose();
         }
     }
 }

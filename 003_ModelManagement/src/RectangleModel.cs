@@ -5,6 +5,7 @@ using GridLibrary;
 using ModelManagement.Templates;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -76,6 +77,7 @@ namespace ModelManagement
 
         public override void Run()
         {
+            outputFileName = programOutputFileName;
             // 清理
             this.ClearInputOutputFiles();
 
@@ -108,8 +110,7 @@ namespace ModelManagement
                 file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModelProgram", "optimize4.exe");
                 RunExe(file);
 
-                // Later GetResult calls read the optimizer's output instead; the change lasts for
-                // this object's lifetime, including later runs with Optimization off.
+                // GetResult reads the optimizer's output until the next Run.
                 outputFileName = "febgridnew.txt";
             }
         }
@@ -150,8 +151,8 @@ namespace ModelManagement
                         try
                         {
                             no = Convert.ToInt32(tmpValues[0]);
-                            x = Convert.ToDouble(tmpValues[1]);
-                            y = Convert.ToDouble(tmpValues[2]);
+                            x = Convert.ToDouble(tmpValues[1], CultureInfo.InvariantCulture);
+                            y = Convert.ToDouble(tmpValues[2], CultureInfo.InvariantCulture);
                         }
                         catch
                         {

@@ -5,6 +5,7 @@ using GridLibrary;
 using ModelManagement.Templates;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -37,6 +38,7 @@ namespace ModelManagement
 
         public override void Run()
         {
+            outputFileName = programOutputFileName;
             // 清理
             this.ClearInputOutputFiles();
 
@@ -98,8 +100,8 @@ namespace ModelManagement
                         try
                         {
                             no = Convert.ToInt32(tmpValues[0]);
-                            x = Convert.ToDouble(tmpValues[1]);
-                            y = Convert.ToDouble(tmpValues[2]);
+                            x = Convert.ToDouble(tmpValues[1], CultureInfo.InvariantCulture);
+                            y = Convert.ToDouble(tmpValues[2], CultureInfo.InvariantCulture);
                         }
                         catch
                         {
