@@ -366,10 +366,20 @@ namespace Tests
             Assert.Equal(4, block.Lines.Count);
 
             // Boundary setting: I1 on the first side, J1 on the second; the opposite sides follow.
+            // The user clicks the LineIndex header twice (a descending sort) before ticking.
             SelectBox(sketch.AreaLayer, 250, 250, 250, 250);
             Assert.True(Enabled("Boundary") && Enabled("GridPartition"));
             Click("Boundary");
-            using (new Dialogs(Cells(0, 1, 1, 2)))
+            MethodInfo headerClick = typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.Instance | BindingFlags.NonPublic);
+            Action<Form> sortAndTick = form =>
+            {
+                DataGridView grid = form.Controls.OfType<DataGridView>().Single();
+                for (int i = 0; i < 2; i++)
+                    headerClick.Invoke(grid, new object[] { new DataGridViewCellMouseEventArgs(0, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });
+                foreach (DataGridViewRow row in grid.Rows)
+                    if ((int)row.Cells[0].Value < 2) row.Cells[1 + (int)row.Cells[0].Value].Value = true;
+            };
+            using (new Dialogs(sortAndTick))
             {
                 Menu<BoundaryFunction>("边界设置", 250, 250);
             }

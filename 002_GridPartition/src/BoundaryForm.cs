@@ -279,7 +279,7 @@ namespace GridPartition
                     return;
                 }
 
-                SketchLineFeature line = this.AreaFeature.Lines[i];
+                SketchLineFeature line = this.AreaFeature.Lines[Convert.ToInt32(this.dataGridView1.Rows[i].Cells["LineIndex"].Value)];
                 if (!(line.LineType == "I" || line.LineType == "J"))
                     continue;
                 if (lineType == line.LineType)
@@ -315,7 +315,7 @@ namespace GridPartition
             for (int i = 0; i < this.dataGridView1.Rows.Count; ++i)
             {
                 DataGridViewRow row = this.dataGridView1.Rows[i];
-                SketchLineFeature line = this.AreaFeature.Lines[i];
+                SketchLineFeature line = this.AreaFeature.Lines[Convert.ToInt32(row.Cells["LineIndex"].Value)];
                 bool value = false;
                 value = Convert.ToBoolean(row.Cells[1].Value);
                 if (value)

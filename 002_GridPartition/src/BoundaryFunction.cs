@@ -101,6 +101,7 @@ namespace GridPartition
                 Map.MapFrame.Invalidate();
                 Map.Invalidate();
             }
+            form.Dispose();
         }
     }
 }

@@ -70,6 +70,10 @@ namespace GridPartition
             }
 
             App.SerializationManager.Deserializing += SerializationManager_Deserializing;
+            if (preBindedMapGroup != null)
+            {
+                App.SerializationManager.Serializing += preBindedMapGroup.SaveSketch;
+            }
 
             base.Activate();
         }
@@ -78,6 +82,8 @@ namespace GridPartition
         {
             if (App.Map != null && App.Map.Layers != null)
             {
+                // Bound once, so that Deactivate detaches it.
+                App.Map.Layers.LayerSelected -= MapLayers_LayerSelected;
                 App.Map.Layers.LayerSelected += MapLayers_LayerSelected;
 
                 // rebind the serializing event
@@ -113,9 +119,17 @@ namespace GridPartition
         /// </summary>
         public override void Deactivate()
         {
-            // The Deserializing handler is detached here. The layer-selection handler and any
-            // SaveSketch binding remain attached after deactivation.
+            // The handlers are detached here; Activate binds the last sketch group's SaveSketch
+            // again.
             App.SerializationManager.Deserializing -= SerializationManager_Deserializing;
+            if (App.Map != null && App.Map.Layers != null)
+            {
+                App.Map.Layers.LayerSelected -= MapLayers_LayerSelected;
+            }
+            if (preBindedMapGroup != null)
+            {
+                App.SerializationManager.Serializing -= preBindedMapGroup.SaveSketch;
+            }
 
             // This removes every header item, not only the ones this extension added.
             App.HeaderControl.RemoveAll();
