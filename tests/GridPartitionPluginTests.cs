@@ -450,6 +450,31 @@ namespace Tests
             Undo();
             Assert.Equal(9, imported.GridFeatureSet.Features.Count);
 
+            // A node deleted with its four cells stays deleted when a later import is undone.
+            SelectBox(imported.NodeLayer, 200, 200, 200, 200);
+            ((IFeatureLayer)imported.NodeLayer).RemoveSelectedFeatures();
+            Assert.Equal(5, imported.GridFeatureSet.Features.Count);
+            Import(Path.Combine(folder, "corners.inp"), true);
+            Undo();
+            Assert.Equal(5, imported.GridFeatureSet.Features.Count);
+
+            // With a triangle block's grid beside the structured one, merging stays unstructured
+            // after the imported grid's box is ticked and unticked.
+            Block("设置为三角形区块", 90, 90, 410, 410);
+            Partition(false, 1);
+            Action<Form> toggle = form =>
+            {
+                Dialogs.Fill("chbxImportedGrid", "True", "chbxImportedGrid", "False")(form);
+                CheckBox asStructureless = form.Controls.Find("chbxAsStructureless", true).OfType<CheckBox>().Single();
+                if (asStructureless.Enabled) asStructureless.Checked = false;
+            };
+            using (new Dialogs(toggle))
+            {
+                Click("MergeGrid");
+            }
+            Assert.False(merged.GridFeatureSet.IsGridStructure);
+            Assert.Contains(merged.G_N_Feature.Values, n => n.Count == 3);
+
             // A line fetched between two interpolated points of the first side, and undone.
             Select(sketch.InterpolateLayer);
             Assert.True(Enabled("FetchLine"));

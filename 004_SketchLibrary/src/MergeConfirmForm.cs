@@ -135,15 +135,15 @@ namespace SketchLibrary
         }
 
         /// <summary>
-        /// Re-evaluates the as-unstructured lock. Checking the import box unlocks it for structured
-        /// imported grids and forces it checked for unstructured ones. Unchecking the import box
-        /// decides from includeStructure alone.
+        /// Re-evaluates the as-unstructured lock. It stays unlocked only while every grid to merge
+        /// is structured; otherwise it is forced checked, as SetLabelAndCheckbox does for mixed
+        /// grids.
         /// </summary>
         private void chbxImportedGrid_CheckedChanged(object sender, EventArgs e)
         {
             if (chbxImportedGrid.Checked)
             {
-                if (importedGridsStructure)
+                if (importedGridsStructure && !includeStructureless)
                 {
                     chbxAsStructureless.Enabled = true;
                 }
@@ -155,7 +155,7 @@ namespace SketchLibrary
             }
             else
             {
-                if (includeStructure)
+                if (includeStructure && !includeStructureless)
                 {
                     chbxAsStructureless.Enabled = true;
                 }

@@ -349,7 +349,7 @@ namespace SketchLibrary
             SketchGridNodeFeature removedFeature = e.Feature as SketchGridNodeFeature;
             if (removedFeature == null) return;
 
-            int areaID = Convert.ToInt32(removedFeature.DataRow["AreaID"]);
+            int areaID = Convert.ToInt32((removedFeature.DataRowItemArrayBeforeRemoved as object[])[1]);
             SketchAreaFeature area = AreaFeatureSet.Features.FirstOrDefault(item => Convert.ToInt32(item.DataRow["ID"]) == areaID) as SketchAreaFeature;
             if (area == null) return;
 

@@ -376,6 +376,7 @@ namespace SketchLibrary
             {
                 GridFeatureSet.Features.Remove(grid);
                 RemoveGridFeature_NodeFeatures(grid);
+                g_n_Feature.Remove(grid);
             }
             GridFeatureSet.FeatureRemoved += GridFeatureSet_FeatureRemoved;
             n_g_Feature.Remove(node);

@@ -192,7 +192,7 @@ namespace SketchLibrary
 
             // Corners are found by matching interpolated end points within Tolerance. If any pair
             // of sides does not share an end point, the method returns without gridding.
-            Coordinate leftBottomPoint = GetCrossPoint(topLine, rightLine);
+            Coordinate leftBottomPoint = GetCrossPoint(bottomLine, leftLine);
             if (leftBottomPoint == null)
                 return;
             Coordinate rightBottomPoint = GetCrossPoint(bottomLine, rightLine);
@@ -249,8 +249,8 @@ namespace SketchLibrary
 
             // Each side is turned so it runs from a fixed corner: the top from the left-top
             // corner, the bottom and right from the right-bottom corner, and the left from the
-            // corner found from the top and right lines. The solver depends on the four point
-            // lists having consistent directions.
+            // left-bottom corner. The solver depends on the four point lists having consistent
+            // directions.
             if (!topPoints[0].Equals2D(leftTopPoint, Tolerance))
             {
                 topPoints.Reverse();
