@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using static ModelManagement.Templates.A3;
 
 namespace ModelManagement
 {
@@ -189,25 +188,25 @@ namespace ModelManagement
             // The field order and types are the binary layout the program expects: int, int,
             // float, float, int, then the type, a double line count, an int point count and X,Y
             // double pairs.
-            using (var writerNew = new BinaryWriter(File.Open(file, FileMode.Create)))
+            using (var writer = new BinaryWriter(File.Open(file, FileMode.Create)))
             {
-                writerNew.Write((int)1500); // 任务会占用的最大内存 1500 MB 
-                writerNew.Write((int)0);    // 控制台允许打印的相关误差和迭代步骤信息，它的取值范围是[3,0] 
-                writerNew.Write((float)0.7);  // 满足解的正定性需求的增补量与总增补量的比值   
-                writerNew.Write((float)1);    // 无量纲刚度参数，针对Biharmonic Spline函数其取值为[0.4,1.0] 
-                writerNew.Write((int)1);    // 输入文件类型，0表示中文格式正式版本，1表示英文格式测试版本，2表示中文格式测试版本。 
-                writerNew.Write((int)CalType);
+                writer.Write(1500);        // 任务会占用的最大内存 1500 MB 
+                writer.Write(0);           // 控制台允许打印的相关误差和迭代步骤信息，它的取值范围是[3,0] 
+                writer.Write((float)0.7);  // 满足解的正定性需求的增补量与总增补量的比值   
+                writer.Write((float)1);    // 无量纲刚度参数，针对Biharmonic Spline函数其取值为[0.4,1.0] 
+                writer.Write(1);           // 输入文件类型，0表示中文格式正式版本，1表示英文格式测试版本，2表示中文格式测试版本。 
+                writer.Write((int)CalType);
                 // ResultLineCounts is a double, so it is written as 8 bytes, not as an int.
-                writerNew.Write(ResultLineCounts);
+                writer.Write(ResultLineCounts);
 
-                writerNew.Write(SourcePoints.Count);
+                writer.Write(SourcePoints.Count);
                 foreach (var point in SourcePoints)
                 {
-                    writerNew.Write(point.X);
-                    writerNew.Write(point.Y);
+                    writer.Write(point.X);
+                    writer.Write(point.Y);
                 }
 
-                writerNew.Flush();
+                writer.Flush();
             }
         }
     }

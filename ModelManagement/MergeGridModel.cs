@@ -45,7 +45,7 @@ namespace ModelManagement
             if (!File.Exists(file))
                 return;
 
-            int countNode = 0;
+            int gridCount = 0;
             using (var fileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = new StreamReader(fileStream))
             {
@@ -68,7 +68,7 @@ namespace ModelManagement
                     {
                         // The header gives the number of cells expected, not nodes; the whole
                         // result is discarded later if the count read differs.
-                        countNode = Convert.ToInt32(tmpValues[0]);
+                        gridCount = Convert.ToInt32(tmpValues[0]);
                     }
                     catch
                     {
@@ -138,7 +138,7 @@ namespace ModelManagement
 
             // A mismatch means the file was truncated or has bad lines, so nothing is returned
             // rather than a partial mesh.
-            if (grids.Count != countNode)
+            if (grids.Count != gridCount)
             {
                 //数量不一致 舍去数据
                 nodes.Clear();
@@ -196,12 +196,12 @@ namespace ModelManagement
         /// </summary>
         private GridNode GetGridNode(double x, double y, List<GridNode> nodes)
         {
-            Coordinate pnt = new Coordinate(x, y);
-            var node = nodes.FirstOrDefault(first => first.Point.Equals2D(pnt));
+            Coordinate point = new Coordinate(x, y);
+            var node = nodes.FirstOrDefault(item => item.Point.Equals2D(point));
 
             if (node == null)
             {
-                node = new GridNode() { NO = nodes.Count + 1, Point = pnt };
+                node = new GridNode() { NO = nodes.Count + 1, Point = point };
                 nodes.Add(node);
             }
 

@@ -93,10 +93,6 @@ namespace ModelManagement
             if (fileExtension.ToLower() != ".exe")
                 return;
 
-            string driveName = Path.GetPathRoot(exeFile);
-            string directoryFullName = Path.GetDirectoryName(exeFile);
-            string exeFileName = Path.GetFileName(exeFile);
-
             Directory.SetCurrentDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModelProgram"));
             Process process = new Process();
             process.StartInfo = new ProcessStartInfo(exeFile);

@@ -274,44 +274,44 @@ namespace ModelManagement
         private void GenerateInputFile()
         {
             string file = Path.Combine(exePath, base.inputFileName);
-            using (var writerNew = new BinaryWriter(File.Open(file, FileMode.Create)))
+            using (var writer = new BinaryWriter(File.Open(file, FileMode.Create)))
             {
-                writerNew.Write((int)1500); // 任务会占用的最大内存 1500 MB 
-                writerNew.Write((int)0);    // 控制台允许打印的相关误差和迭代步骤信息，它的取值范围是[3,0] 
-                writerNew.Write((float)0.7);  // 满足解的正定性需求的增补量与总增补量的比值   
-                writerNew.Write((float)1);    // 无量纲刚度参数，针对Biharmonic Spline函数其取值为[0.4,1.0] 
-                writerNew.Write((int)1);    // 输入文件类型，0表示中文格式正式版本，1表示英文格式测试版本，2表示中文格式测试版本。     
+                writer.Write(1500);        // 任务会占用的最大内存 1500 MB 
+                writer.Write(0);           // 控制台允许打印的相关误差和迭代步骤信息，它的取值范围是[3,0] 
+                writer.Write((float)0.7);  // 满足解的正定性需求的增补量与总增补量的比值   
+                writer.Write((float)1);    // 无量纲刚度参数，针对Biharmonic Spline函数其取值为[0.4,1.0] 
+                writer.Write(1);           // 输入文件类型，0表示中文格式正式版本，1表示英文格式测试版本，2表示中文格式测试版本。     
 
                 // Only the top and right counts are written; the bottom and left lists are assumed
                 // to be the same length as the top and right lists respectively.
-                writerNew.Write((int)TopPoints.Count);
-                writerNew.Write((int)RightPoints.Count);
-                writerNew.Write(C1);
-                writerNew.Write(C2);
-                writerNew.Write(C3);
-                writerNew.Write(C4);
+                writer.Write(TopPoints.Count);
+                writer.Write(RightPoints.Count);
+                writer.Write(C1);
+                writer.Write(C2);
+                writer.Write(C3);
+                writer.Write(C4);
 
                 // The sides are written in the order bottom, top, left, right, not the order the
                 // properties are declared.
                 foreach (var point in BottomPoints)
                 {
-                    writerNew.Write((double)point.X);
-                    writerNew.Write((double)point.Y);
+                    writer.Write(point.X);
+                    writer.Write(point.Y);
                 }
                 foreach (var point in TopPoints)
                 {
-                    writerNew.Write((double)point.X);
-                    writerNew.Write((double)point.Y);
+                    writer.Write(point.X);
+                    writer.Write(point.Y);
                 }
                 foreach (var point in LeftPoints)
                 {
-                    writerNew.Write((double)point.X);
-                    writerNew.Write((double)point.Y);
+                    writer.Write(point.X);
+                    writer.Write(point.Y);
                 }
                 foreach (var point in RightPoints)
                 {
-                    writerNew.Write((double)point.X);
-                    writerNew.Write((double)point.Y);
+                    writer.Write(point.X);
+                    writer.Write(point.Y);
                 }
             }
         }

@@ -14,7 +14,7 @@ using System.Linq;
 namespace ModelManagement
 {
     /// <summary>
-    /// 空间无结构三角形网格生成类  带有空洞
+    /// 空间无结构四边形网格生成类  带有空洞
     /// </summary>
     public class RectangleModel_Structureless_WithHole : ModelBase
     {
@@ -218,32 +218,32 @@ namespace ModelManagement
             string file = Path.Combine(exePath, base.inputFileName);
             using (var writer = new BinaryWriter(File.Open(file, FileMode.Create)))
             {
-                writer.Write((int)1500);   // MXSTO          Working Storage_mb
-                writer.Write((int)0);      // KONTR          控制台消息代号
+                writer.Write(1500);        // MXSTO          Working Storage_mb
+                writer.Write(0);           // KONTR          控制台消息代号
                 writer.Write((float)0.7);  // PMULT          Constrain states from numerical noise
                 writer.Write((float)1);    // RIGRESKF       No-Dimension rigidity
-                writer.Write((int)1);      // KS             data file type
+                writer.Write(1);           // KS             data file type
 
                 // The boundary count is followed by the same five header values written a second
                 // time; the program reads both copies in this position.
-                writer.Write((int)Points.Count);
-                writer.Write((int)1500);
-                writer.Write((int)0);
+                writer.Write(Points.Count);
+                writer.Write(1500);
+                writer.Write(0);
                 writer.Write((float)0.7);
                 writer.Write((float)1);
-                writer.Write((int)1);
+                writer.Write(1);
 
                 // Each boundary is written as its point count followed by X,Y pairs; which list is
                 // the outer boundary is decided by list order.
                 for (int i = 0; i < Points.Count; i++)
                 {
                     List<Coordinate> coordinates = Points[i];
-                    writer.Write((int)coordinates.Count);
+                    writer.Write(coordinates.Count);
                     for (int j = 0; j < coordinates.Count; j++)
                     {
                         Coordinate point = coordinates[j];
-                        writer.Write((double)point.X);
-                        writer.Write((double)point.Y);
+                        writer.Write(point.X);
+                        writer.Write(point.Y);
                     }
                 }
 
