@@ -58,10 +58,10 @@ namespace GridPartition
 
         private void Config_Click(object sender, EventArgs e)
         {
-            ILegendItem item = _layer.GetParentItem();
+            ILegendItem parent = _layer.GetParentItem();
             // The layer must belong to a SketchMapGroup, which supplies the area layer, the line
             // layer and the line categories.
-            if (item == null || !(item is SketchMapGroup))
+            if (parent == null || !(parent is SketchMapGroup))
                 return;
             List<IFeature> features = _layer.Selection.ToFeatureList();
             if (features.Count <= 0 || !(features[0] is SketchAreaFeature))
@@ -78,8 +78,8 @@ namespace GridPartition
                 return;
             }
 
-            SketchMapGroup gridGroup = item as SketchMapGroup;
-            BoundaryForm form = new BoundaryForm() { AreaFeature = areaFeature, AreaLayer = gridGroup.AreaLayer, LineLayer = gridGroup.LineLayer };
+            SketchMapGroup sketchGroup = parent as SketchMapGroup;
+            BoundaryForm form = new BoundaryForm() { AreaFeature = areaFeature, AreaLayer = sketchGroup.AreaLayer, LineLayer = sketchGroup.LineLayer };
             if (form.ShowDialog() == DialogResult.OK)
             {
                 // Line categories and labels change only after OK, once the dialog has written the
@@ -88,16 +88,16 @@ namespace GridPartition
                 {
                     if (areaFeature.Lines[i].LineType == "I")
                     {
-                        gridGroup.LineLayer.SetCategory(areaFeature.Lines[i], gridGroup.LineCategory_I);
+                        sketchGroup.LineLayer.SetCategory(areaFeature.Lines[i], sketchGroup.LineCategory_I);
                     }
                     else if (areaFeature.Lines[i].LineType == "J")
                     {
-                        gridGroup.LineLayer.SetCategory(areaFeature.Lines[i], gridGroup.LineCategory_J);
+                        sketchGroup.LineLayer.SetCategory(areaFeature.Lines[i], sketchGroup.LineCategory_J);
                     }
                 }
 
-                gridGroup.LineLayer.LabelLayer.CreateLabels();
-                gridGroup.LineLayer.ClearSelection();
+                sketchGroup.LineLayer.LabelLayer.CreateLabels();
+                sketchGroup.LineLayer.ClearSelection();
                 Map.MapFrame.Invalidate();
                 Map.Invalidate();
             }
