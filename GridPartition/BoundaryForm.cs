@@ -72,11 +72,10 @@ namespace GridPartition
                 this.data.Rows.Add(row);
                 // A stored type and number, e.g. "I" with 1, rebuild the "I1" tick; a side
                 // numbered 2 shows no tick.
-                string s1 = areaFeature.Lines[i].LineType.ToUpper();
-                int n1 = 0;
-                areaFeature.LineTypeNumbers.TryGetValue(areaFeature.Lines[i], out n1);
-                string s2 = s1 + n1;
-                switch (s2)
+                string lineType = areaFeature.Lines[i].LineType.ToUpper();
+                int lineTypeNumber = 0;
+                areaFeature.LineTypeNumbers.TryGetValue(areaFeature.Lines[i], out lineTypeNumber);
+                switch (lineType + lineTypeNumber)
                 {
                     case "I1": row["I1"] = true; break;
                     case "J1": row["J1"] = true; break;
@@ -357,22 +356,22 @@ namespace GridPartition
                 List<SketchAreaFeature> featureList = (from item0 in this.AreaLayer.DataSet.Features select new { item = item0, feature = item0 as SketchAreaFeature })
                         .Where(c => c.feature != null && c.feature.BlockType == BlockType.Rectangle && c.feature.Lines.Contains(line))
                         .Select(c => c.feature).ToList();
-                string s = featureList[0].DataRow["Name"] + ":" + line.LineType + featureList[0].LineTypeNumbers[line];
+                string display = featureList[0].DataRow["Name"] + ":" + line.LineType + featureList[0].LineTypeNumbers[line];
                 for(int j = 1; j < featureList.Count; ++j)
                 {
-                    s += "\r\n" + featureList[j].DataRow["Name"] + ":" + line.LineType + featureList[j].LineTypeNumbers[line];
+                    display += "\r\n" + featureList[j].DataRow["Name"] + ":" + line.LineType + featureList[j].LineTypeNumbers[line];
                 }
-                line.DataRow["Display"] = s;
+                line.DataRow["Display"] = display;
             }
             // F4 keeps the side numbers in side order, separated by commas, e.g. "1,2,2,1".
-            SketchLineFeature sketchLineFeature1 = this.AreaFeature.Lines[0];
-            string s1 = this.AreaFeature.LineTypeNumbers[sketchLineFeature1].ToString();
+            SketchLineFeature side = this.AreaFeature.Lines[0];
+            string sideNumbers = this.AreaFeature.LineTypeNumbers[side].ToString();
             for (int i = 1; i < this.AreaFeature.Lines.Count; ++i)
             {
-                sketchLineFeature1 = this.AreaFeature.Lines[i];
-                s1 += "," + this.AreaFeature.LineTypeNumbers[sketchLineFeature1];
+                side = this.AreaFeature.Lines[i];
+                sideNumbers += "," + this.AreaFeature.LineTypeNumbers[side];
             }
-            this.AreaFeature.DataRow["F4"] = s1;
+            this.AreaFeature.DataRow["F4"] = sideNumbers;
 
             // The after-images are captured only once every write is done, so redo can restore the
             // full final state.
