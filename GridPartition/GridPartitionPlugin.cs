@@ -41,7 +41,7 @@ namespace GridPartition
 
         DrawLineFunction drawLineFunction;
 
-        FetchLineFunction fetchLineFuntion;
+        FetchLineFunction fetchLineFunction;
 
         SketchMapGroup activeSketchGroup;
 
@@ -444,14 +444,14 @@ namespace GridPartition
                 {
                     if (!(layer is SketchMapGroup)) { continue; }
 
-                    SketchMapGroup temp = layer as SketchMapGroup;
-                    if (temp.GridLayer.NodeLayer == selectedMapFeatureLayer || 
-                        temp.GridLayer.GridLayer == selectedMapFeatureLayer ||
-                        temp.MergedGridLayer.NodeLayer == selectedMapFeatureLayer || 
-                        temp.MergedGridLayer.GridLayer == selectedMapFeatureLayer
+                    SketchMapGroup sketchGroup = layer as SketchMapGroup;
+                    if (sketchGroup.GridLayer.NodeLayer == selectedMapFeatureLayer || 
+                        sketchGroup.GridLayer.GridLayer == selectedMapFeatureLayer ||
+                        sketchGroup.MergedGridLayer.NodeLayer == selectedMapFeatureLayer || 
+                        sketchGroup.MergedGridLayer.GridLayer == selectedMapFeatureLayer
                         )
                     {
-                        this.activeSketchGroup = temp;
+                        this.activeSketchGroup = sketchGroup;
                         break;
                     }
                 }
@@ -612,23 +612,23 @@ namespace GridPartition
         /// <param name="e"></param>
         private void FetchLine_Click(object sender, EventArgs e)
         {
-            if (this.fetchLineFuntion == null)
+            if (this.fetchLineFunction == null)
             {
-                this.fetchLineFuntion = new FetchLineFunction(App.Map) { DoSnapping = true };
+                this.fetchLineFunction = new FetchLineFunction(App.Map) { DoSnapping = true };
             }
 
-            if (!App.Map.MapFunctions.Contains(this.fetchLineFuntion))
+            if (!App.Map.MapFunctions.Contains(this.fetchLineFunction))
             {
-                App.Map.MapFunctions.Add(this.fetchLineFuntion);
+                App.Map.MapFunctions.Add(this.fetchLineFunction);
             }
 
             // The sketch group is reassigned on every click, because the fetch function works on
             // whichever group is active.
-            this.fetchLineFuntion.SketchMapGroup = this.activeSketchGroup;
+            this.fetchLineFunction.SketchMapGroup = this.activeSketchGroup;
 
             App.Map.FunctionMode = FunctionMode.None;
             App.Map.Cursor = Cursors.Cross;
-            this.fetchLineFuntion.Activate();
+            this.fetchLineFunction.Activate();
         }
 
         /// <summary>
@@ -787,17 +787,17 @@ namespace GridPartition
                 return;
             }
 
-            List<SketchAreaFeature> tempAreaFeatures = new List<SketchAreaFeature>();
+            List<SketchAreaFeature> chosenAreaFeatures = new List<SketchAreaFeature>();
             foreach (int index in partitionForm.SelectedAreaFeatureIndexes)
             {
-                tempAreaFeatures.Add(this.activeSketchGroup.AreaFeatureSet.Features[index] as SketchAreaFeature);
+                chosenAreaFeatures.Add(this.activeSketchGroup.AreaFeatureSet.Features[index] as SketchAreaFeature);
             }
 
             List<SketchAreaFeature> selectedAreaFeatures = new List<SketchAreaFeature>();
             List<bool> selectedAreaFeatureOptimizations = new List<bool>();
-            for (int index = 0; index < tempAreaFeatures.Count; index++)
+            for (int index = 0; index < chosenAreaFeatures.Count; index++)
             {
-                SketchAreaFeature feature = tempAreaFeatures[index];
+                SketchAreaFeature feature = chosenAreaFeatures[index];
 
                 // A block is skipped if any of its lines neither interpolates the user's original
                 // points nor has a positive interpolation value, because such a line gives no
@@ -839,7 +839,7 @@ namespace GridPartition
                 }
 
                 selectedAreaFeatures.Add(feature);
-                // The optimisation flag is read with the index into tempAreaFeatures, so
+                // The optimisation flag is read with the index into chosenAreaFeatures, so
                 // SelectedAreaFeatureOptimizations must be parallel to SelectedAreaFeatureIndexes.
                 // Skipped blocks drop out of both lists, so the two lists added here stay aligned
                 // with each other.
@@ -849,7 +849,7 @@ namespace GridPartition
             // recorded.
             if (selectedAreaFeatures.Count == 0) { return; }
 
-            UndoRedoDataItem_GridPartition ndi = new UndoRedoDataItem_GridPartition();
+            UndoRedoDataItem_GridPartition undoItem = new UndoRedoDataItem_GridPartition();
 
             // The existing grid nodes and cells of each block are captured before partitioning, so
             // undo can restore the grid that the new partition replaces.
@@ -858,11 +858,11 @@ namespace GridPartition
                 SketchAreaFeature feature = selectedAreaFeatures[index];
                 if (this.activeSketchGroup.GridLayer.N_G_Feature.TryGetValue(feature, out Dictionary<SketchGridNodeFeature, List<SketchGridFeature>> needToDelGridNodes))
                 {
-                    ndi.OriginalNodeFeatures[feature] = needToDelGridNodes.Keys.Select(item => item as IFeature).ToList();
+                    undoItem.OriginalNodeFeatures[feature] = needToDelGridNodes.Keys.Select(item => item as IFeature).ToList();
                 }
                 if (this.activeSketchGroup.GridLayer.G_N_Feature.TryGetValue(feature, out Dictionary<SketchGridFeature, List<SketchGridNodeFeature>> needToDelGrids))
                 {
-                    ndi.OriginalGridFeatures[feature] = needToDelGrids.Keys.Select(item => item as IFeature).ToList();
+                    undoItem.OriginalGridFeatures[feature] = needToDelGrids.Keys.Select(item => item as IFeature).ToList();
                 }
             }
 
@@ -899,18 +899,18 @@ namespace GridPartition
                 SketchAreaFeature feature = selectedAreaFeatures[index];
                 if (this.activeSketchGroup.GridLayer.N_G_Feature.TryGetValue(feature, out Dictionary<SketchGridNodeFeature, List<SketchGridFeature>> newGridNodes))
                 {
-                    ndi.NodeFeatures[feature] = newGridNodes.Keys.Select(item => item as IFeature).ToList();
+                    undoItem.NodeFeatures[feature] = newGridNodes.Keys.Select(item => item as IFeature).ToList();
                 }
                 if (this.activeSketchGroup.GridLayer.G_N_Feature.TryGetValue(feature, out Dictionary<SketchGridFeature, List<SketchGridNodeFeature>> newGrids))
                 {
-                    ndi.GridFeatures[feature] = newGrids.Keys.Select(item => item as IFeature).ToList();
+                    undoItem.GridFeatures[feature] = newGrids.Keys.Select(item => item as IFeature).ToList();
                 }
 
-                ndi.AreaFeatures.Add(feature);
+                undoItem.AreaFeatures.Add(feature);
             }
             // Recording a new step makes the redo history invalid, so the redo list is cleared
             // right after the add.
-            UndoRedoManagement.Instance.Add(ndi);
+            UndoRedoManagement.Instance.Add(undoItem);
             UndoRedoManagement.Instance.RedoList.Clear();
         }
 
