@@ -314,8 +314,7 @@ namespace GridPartition
             {
                 // This feature holds the densified points as PointType 1 in the densified
                 // category.
-                var pts = lineFeature.IncreaseDensityPoints;
-                var ptFeat = new Feature(new MultiPoint(pts.CastToPointArray()));
+                var ptFeat = new Feature(new MultiPoint(lineFeature.IncreaseDensityPoints.CastToPointArray()));
                 SketchMapGroup.InterpolatePointFeatureSet.Features.Add(ptFeat);
                 ptFeat.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
                 ptFeat.DataRow["LineID"] = lineId;
