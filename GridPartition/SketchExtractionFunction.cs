@@ -505,14 +505,14 @@ namespace GridPartition {
                 return true;
             }
             while (tempLines.Count > 0) {
-                if (!GetRings_Single(tempLines, out var ring, out var lines1)) {
+                if (!GetRings_Single(tempLines, out var ring, out var newRingLines)) {
                     return false;
                 } else {
                     rings.Add(ring);
-                    ringLines[ring] = lines1;
+                    ringLines[ring] = newRingLines;
                     // Lines used by this ring are taken out so the next pass starts from a line
                     // not yet in any ring.
-                    foreach (var l in lines1) {
+                    foreach (var l in newRingLines) {
                         tempLines.Remove(l);
                     }
                 }
