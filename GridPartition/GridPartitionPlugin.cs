@@ -656,7 +656,7 @@ namespace GridPartition
         }
 
         /// <summary>
-        /// 经过 SketchLineFeature.RefreshSketch 动作
+        /// Passes a dragged vertex on to the active sketch group
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -670,7 +670,7 @@ namespace GridPartition
         }
 
         /// <summary>
-        /// 经过 SketchLineFeature.RefreshSketch 动作
+        /// Passes an added vertex on to the active sketch group
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -682,7 +682,7 @@ namespace GridPartition
         }
 
         /// <summary>
-        /// 经过 SketchLineFeature.RefreshSketch 动作
+        /// Passes a removed vertex on to the active sketch group
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -694,7 +694,7 @@ namespace GridPartition
         }
 
         /// <summary>
-        /// 经过 SketchLineFeature.RefreshSketch 动作
+        /// Passes a line's new interpolation settings on to the active sketch group
         /// </summary>
         /// <param name="e"></param>
         /// <param name="di"></param>
@@ -706,7 +706,7 @@ namespace GridPartition
         }
 
         /// <summary>
-        /// 经过 SketchLineFeature.RefreshSketch 动作
+        /// Passes a line made by splitting at a vertex on to the active sketch group
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -728,7 +728,7 @@ namespace GridPartition
         }
 
         /// <summary>
-        /// 经过 SketchLineFeature.RefreshSketch 动作
+        /// Passes a drawn feature on to the active sketch group
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -764,7 +764,7 @@ namespace GridPartition
         }
 
         /// <summary>
-        /// 经过 SketchLineFeature.RefreshSketch 动作
+        /// GridPartition Click
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -916,7 +916,7 @@ namespace GridPartition
 
 
         /// <summary>
-        /// 经过 SketchLineFeature.RefreshSketch 动作
+        /// MergeGrid Click
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -928,7 +928,7 @@ namespace GridPartition
         }
 
         /// <summary>
-        /// 经过 SketchUnitFeature.RefreshSketch 动作
+        /// LoadElevation Click
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
