@@ -19,18 +19,17 @@ namespace SketchLibrary
     {
         private void Undo_RemoveAreaGrid(UndoRedoDataItem_RemoveAreaGrid di)
         {
-            var _feature = di.Item as SketchGridFeature;
+            var gridFeature = di.Item as SketchGridFeature;
             // Column 1 of the saved row array is read as the area ID, while the redo path reads
             // the "AreaID" column of the live row.
-            int areaID = Convert.ToInt32(((object[])_feature.DataRowItemArrayBeforeRemoved)[1]);
-            var areaFeature = AreaFeatureSet.Features.FirstOrDefault(first => Convert.ToInt32(first.DataRow["ID"]) == areaID);
-            var areaFeature_sketch = areaFeature as SketchAreaFeature;
+            int areaID = Convert.ToInt32(gridFeature.DataRowItemArrayBeforeRemoved[1]);
+            var areaFeature = AreaFeatureSet.Features.FirstOrDefault(first => Convert.ToInt32(first.DataRow["ID"]) == areaID) as SketchAreaFeature;
 
-            var _reAddedNodesSK = ReAddAreaNode(areaFeature_sketch, di.RemovedNodes.Select(item => item as SketchGridNodeFeature).ToList());
-            var _reAddedGrid = ReAddAreaGrid(areaFeature_sketch, _feature, _reAddedNodesSK);
+            var reAddedNodes = ReAddAreaNode(areaFeature, di.RemovedNodes.Select(item => item as SketchGridNodeFeature).ToList());
+            var reAddedGrid = ReAddAreaGrid(areaFeature, gridFeature, reAddedNodes);
             // The undo item now holds the newly created grid feature, so the next redo removes
             // that feature rather than the old one.
-            di.Item = _reAddedGrid;
+            di.Item = reAddedGrid;
             // The shape indices are cleared and the extent is recomputed, so the feature set
             // matches its changed feature list before it is redrawn.
             GridLayer.GridFeatureSet.ShapeIndices = null;
@@ -42,54 +41,53 @@ namespace SketchLibrary
 
         private void Redo_RemoveAreaGrid(UndoRedoDataItem_RemoveAreaGrid di)
         {
-            var _feature = di.Item as SketchGridFeature;
-            int areaID = Convert.ToInt32(_feature.DataRow["AreaID"]);
-            var areaFeature = AreaFeatureSet.Features.FirstOrDefault(first => Convert.ToInt32(first.DataRow["ID"]) == areaID);
-            var areaFeature_sketch = areaFeature as SketchAreaFeature;
+            var gridFeature = di.Item as SketchGridFeature;
+            int areaID = Convert.ToInt32(gridFeature.DataRow["AreaID"]);
+            var areaFeature = AreaFeatureSet.Features.FirstOrDefault(first => Convert.ToInt32(first.DataRow["ID"]) == areaID) as SketchAreaFeature;
 
             // The layer handler is detached while the feature is removed, so this removal skips
             // the work that handler does for a user-made removal.
             GridLayer.GridFeatureSet.FeatureRemoved -= GridLayer.GridFeatureSet_FeatureRemoved;
-            GridLayer.GridFeatureSet.Features.Remove(_feature);
+            GridLayer.GridFeatureSet.Features.Remove(gridFeature);
             GridLayer.GridFeatureSet.FeatureRemoved += GridLayer.GridFeatureSet_FeatureRemoved;
 
 
-            if (GridLayer.N_G_Feature.TryGetValue(areaFeature_sketch, out Dictionary<SketchGridNodeFeature, List<SketchGridFeature>> value)
-                && GridLayer.G_N_Feature.TryGetValue(areaFeature_sketch, out Dictionary<SketchGridFeature, List<SketchGridNodeFeature>> value1)
-                && value1.TryGetValue(_feature, out List<SketchGridNodeFeature> _nodes))
+            if (GridLayer.N_G_Feature.TryGetValue(areaFeature, out Dictionary<SketchGridNodeFeature, List<SketchGridFeature>> nodeGrids)
+                && GridLayer.G_N_Feature.TryGetValue(areaFeature, out Dictionary<SketchGridFeature, List<SketchGridNodeFeature>> gridNodes)
+                && gridNodes.TryGetValue(gridFeature, out List<SketchGridNodeFeature> cornerNodes))
             {
                 // The corner nodes of the grid are recorded so that a later undo can re-add the
                 // ones deleted here.
                 di.RemovedNodes.Clear();
-                di.RemovedNodes.AddRange(_nodes.Select(item=>item as IFeature));
+                di.RemovedNodes.AddRange(cornerNodes.Select(item=>item as IFeature));
                 // remove nodeFeature
                 GridLayer.NodeFeatureSet.FeatureRemoved -= GridLayer.NodeFeatureSet_FeatureRemoved;
-                foreach (var _node in _nodes)
+                foreach (var node in cornerNodes)
                 {
                     // A node that has no entry in the node-to-grid map is skipped and left
                     // untouched.
-                    if (!value.TryGetValue(_node, out List<SketchGridFeature> grids))
+                    if (!nodeGrids.TryGetValue(node, out List<SketchGridFeature> grids))
                         continue;
-                    grids.Remove(_feature);
+                    grids.Remove(gridFeature);
                     // A node is deleted only when no other grid still uses it. A shared node stays
                     // and only its "Grids" list is rewritten.
                     if (grids.Count == 0)
                     {
-                        GridLayer.NodeFeatureSet.Features.Remove(_node);
-                        value.Remove(_node);
+                        GridLayer.NodeFeatureSet.Features.Remove(node);
+                        nodeGrids.Remove(node);
                     }
                     else
                     {
-                        string _GridIDs = grids[0].DataRow["ID"].ToString();
+                        string gridIDs = grids[0].DataRow["ID"].ToString();
                         for (int i = 1; i < grids.Count; i++)
-                            _GridIDs += "," + grids[i].DataRow["ID"].ToString();
-                        _node.DataRow["Grids"] = _GridIDs;
+                            gridIDs += "," + grids[i].DataRow["ID"].ToString();
+                        node.DataRow["Grids"] = gridIDs;
                     }
                 }
                 GridLayer.NodeFeatureSet.FeatureRemoved += GridLayer.NodeFeatureSet_FeatureRemoved;
 
                 // remove value in G_N_Feature;
-                value1.Remove(_feature);
+                gridNodes.Remove(gridFeature);
             }
 
             ParentMapFrame.MapFrame.Invalidate();
@@ -104,18 +102,18 @@ namespace SketchLibrary
 
             // Nodes are restored before grids because ReAddImportedGrid finds each grid's corners
             // among the nodes already in NodeFeatureSet.
-            ReaddImportNode(di.OriginalNodes.Select(item => item as SketchImportedGridNodeFeature).ToList());
+            ReAddImportedNode(di.OriginalNodes.Select(item => item as SketchImportedGridNodeFeature).ToList());
             ReAddImportedGrid(di.OriginalGrids.Select(item => item as SketchImportedGridFeature).ToList());
 
             ParentMapFrame.MapFrame.Invalidate();
             ParentMapFrame.Invalidate();
         }
 
-        private List<SketchImportedGridNodeFeature> ReaddImportNode(List<SketchImportedGridNodeFeature> nodes)
+        private List<SketchImportedGridNodeFeature> ReAddImportedNode(List<SketchImportedGridNodeFeature> nodes)
         {
-            List<SketchImportedGridNodeFeature> _newNodes = new List<SketchImportedGridNodeFeature>();
+            List<SketchImportedGridNodeFeature> reAddedNodes = new List<SketchImportedGridNodeFeature>();
             if (nodes == null || nodes.Count == 0)
-                return _newNodes;
+                return reAddedNodes;
 
             foreach (var nf in nodes)
             {
@@ -136,88 +134,88 @@ namespace SketchLibrary
                     // act on the feature that is now on the map.
                     ResetUndoRedoItem(nf, nodef);
                 }
-                if (!_newNodes.Contains(nodef))
-                    _newNodes.Add(nodef);
+                if (!reAddedNodes.Contains(nodef))
+                    reAddedNodes.Add(nodef);
             }
             ImportedGridLayer.NodeFeatureSet.ShapeIndices = null;
             ImportedGridLayer.NodeFeatureSet.UpdateExtent();
             ImportedGridLayer.NodeLayer.AssignFastDrawnStates();
 
 
-            return _newNodes;
+            return reAddedNodes;
         }
         private List<SketchImportedGridFeature> ReAddImportedGrid(List<SketchImportedGridFeature> grids)
         {
-            List<SketchImportedGridFeature> _reAddedGrids = new List<SketchImportedGridFeature>();
+            List<SketchImportedGridFeature> reAddedGrids = new List<SketchImportedGridFeature>();
             foreach (var grid in grids)
             {
-                SketchImportedGridFeature _gf = ReAddImportedGrid(grid);
-                _reAddedGrids.Add(_gf);
+                SketchImportedGridFeature gridFeature = ReAddImportedGrid(grid);
+                reAddedGrids.Add(gridFeature);
             }
             ImportedGridLayer.GridFeatureSet.ShapeIndices = null;
             ImportedGridLayer.GridFeatureSet.UpdateExtent();
             ImportedGridLayer.GridLayer.AssignFastDrawnStates();
 
-            return _reAddedGrids;
+            return reAddedGrids;
         }
         private SketchImportedGridFeature ReAddImportedGrid(SketchImportedGridFeature grid)
         {
-            List<SketchImportedGridNodeFeature> _reAddedNodes = new List<SketchImportedGridNodeFeature>();
+            List<SketchImportedGridNodeFeature> cornerNodes = new List<SketchImportedGridNodeFeature>();
             // Only the first Length - 1 vertices are matched to nodes, because a closed ring
             // repeats its first coordinate at the end.
-            int _step = grid.Geometry.Coordinates.Length - 1;
-            for (int i = 0; i < _step; i++)
+            int cornerCount = grid.Geometry.Coordinates.Length - 1;
+            for (int i = 0; i < cornerCount; i++)
             {
                 var nodef = ImportedGridLayer.NodeFeatureSet.Features.FirstOrDefault(first => first.Geometry.Coordinates[0].Equals2D(grid.Geometry.Coordinates[i])) as SketchImportedGridNodeFeature;
                 if (nodef == null)
                     continue;
-                _reAddedNodes.Add(nodef);
+                cornerNodes.Add(nodef);
             }
 
-            List<Coordinate> _coordinates = new List<Coordinate>();
-            foreach (var node in _reAddedNodes)
+            List<Coordinate> coordinates = new List<Coordinate>();
+            foreach (var node in cornerNodes)
             {
-                _coordinates.Add(node.Node.Point);
+                coordinates.Add(node.Node.Point);
             }
             // Closes the ring by repeating the first node point. This throws if no stored node
             // matches any vertex, so the nodes must be re-added before the grids.
-            _coordinates.Add(_coordinates[0]);
-            SketchImportedGridFeature _gridFeature = new SketchImportedGridFeature(_coordinates);
+            coordinates.Add(coordinates[0]);
+            SketchImportedGridFeature gridFeature = new SketchImportedGridFeature(coordinates);
 
-            ImportedGridLayer.GridFeatureSet.Features.Add(_gridFeature);
-            _gridFeature.DataRow.ItemArray = grid.DataRowItemArrayBeforeRemoved;
-            _gridFeature.Grid = new Grid() { NO = Convert.ToInt32(_gridFeature.DataRow["NO"]) };
-            foreach (var _n in _reAddedNodes)
+            ImportedGridLayer.GridFeatureSet.Features.Add(gridFeature);
+            gridFeature.DataRow.ItemArray = grid.DataRowItemArrayBeforeRemoved;
+            gridFeature.Grid = new Grid() { NO = Convert.ToInt32(gridFeature.DataRow["NO"]) };
+            foreach (var node in cornerNodes)
             {
-                _gridFeature.Grid.NodeNOs.Add(_n.Node.NO);
+                gridFeature.Grid.NodeNOs.Add(node.Node.NO);
             }
 
-            ImportedGridLayer.G_N_Feature[_gridFeature] = _reAddedNodes;
-            foreach (SketchImportedGridNodeFeature _nf in _reAddedNodes)
+            ImportedGridLayer.G_N_Feature[gridFeature] = cornerNodes;
+            foreach (SketchImportedGridNodeFeature node in cornerNodes)
             {
-                if (ImportedGridLayer.N_G_Feature.TryGetValue(_nf, out List<SketchImportedGridFeature> _gf))
-                    _gf.Add(_gridFeature);
+                if (ImportedGridLayer.N_G_Feature.TryGetValue(node, out List<SketchImportedGridFeature> grids))
+                    grids.Add(gridFeature);
                 else
                 {
-                    _gf = new List<SketchImportedGridFeature> { _gridFeature };
-                    ImportedGridLayer.N_G_Feature[_nf] = _gf;
+                    grids = new List<SketchImportedGridFeature> { gridFeature };
+                    ImportedGridLayer.N_G_Feature[node] = grids;
                 }
 
                 // Rebuilds the node's "Grids" column as a comma-separated list of grid IDs in list
                 // order, e.g. grids 4 and 7 give "4,7".
-                string _GridIDs = _gf[0].DataRow["ID"].ToString();
-                for (int i = 1; i < _gf.Count; i++)
-                    _GridIDs += "," + _gf[i].DataRow["ID"].ToString();
-                _nf.DataRow["Grids"] = _GridIDs;
+                string gridIDs = grids[0].DataRow["ID"].ToString();
+                for (int i = 1; i < grids.Count; i++)
+                    gridIDs += "," + grids[i].DataRow["ID"].ToString();
+                node.DataRow["Grids"] = gridIDs;
             }
 
-            ResetUndoRedoItem(grid, _gridFeature);
-            return _gridFeature;
+            ResetUndoRedoItem(grid, gridFeature);
+            return gridFeature;
         }
         private void Redo_ImportGrid(UndoRedoDataItem_ImportGrid di)
         {
             ImportedGridLayer.ClearGrid();
-            ReaddImportNode(di.Nodes.Select(item => item as SketchImportedGridNodeFeature).ToList());
+            ReAddImportedNode(di.Nodes.Select(item => item as SketchImportedGridNodeFeature).ToList());
             ReAddImportedGrid(di.Grids.Select(item => item as SketchImportedGridFeature).ToList());
 
             ParentMapFrame.MapFrame.Invalidate();
@@ -228,7 +226,7 @@ namespace SketchLibrary
 
             // Unlike the import undo, nothing is cleared first, because after a clear the layer is
             // expected to be empty.
-            ReaddImportNode(di.OriginalNodes.Select(item => item as SketchImportedGridNodeFeature).ToList());
+            ReAddImportedNode(di.OriginalNodes.Select(item => item as SketchImportedGridNodeFeature).ToList());
             ReAddImportedGrid(di.OriginalGrids.Select(item => item as SketchImportedGridFeature).ToList());
 
             ParentMapFrame.MapFrame.Invalidate();
