@@ -95,8 +95,6 @@ namespace SketchLibrary
             {
                 if (dataItem.Item is SketchLineFeature)
                 {
-                    SketchLineFeature line = dataItem.Item as SketchLineFeature;
-
                     if (dataItem.Operator == Operator.AddLine)
                     {
                         if (dataItem is UndoRedoDataItem_AddLine)
@@ -365,14 +363,14 @@ namespace SketchLibrary
             string[] ids = f.DataRow["Lines"].ToString().Split(new string[] { "|", "," }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var lineID in ids)
             {
-                var LineFeature = LineFeatureSet.Features.FirstOrDefault(first => first is SketchLineFeature && first.DataRow["ID"].ToString() == lineID) as SketchLineFeature;
+                var lineFeature = LineFeatureSet.Features.FirstOrDefault(first => first is SketchLineFeature && first.DataRow["ID"].ToString() == lineID) as SketchLineFeature;
                 // IDs with no matching line in the set are skipped, and a line listed twice is
                 // added only once.
-                if (LineFeature == null || f.Lines.Contains(LineFeature))
+                if (lineFeature == null || f.Lines.Contains(lineFeature))
                 {
                     continue;
                 }
-                f.Lines.Add(LineFeature);
+                f.Lines.Add(lineFeature);
             }
 
             return f;
@@ -412,22 +410,22 @@ namespace SketchLibrary
         /// </summary>
         private List<SketchGridNodeFeature> ReAddAreaNode(SketchAreaFeature area, List<SketchGridNodeFeature> nodes)
         {
-            List<SketchGridNodeFeature> nodes2 = new List<SketchGridNodeFeature>();
+            List<SketchGridNodeFeature> reAddedNodes = new List<SketchGridNodeFeature>();
             if (nodes == null || nodes.Count == 0)
             {
-                return nodes2; ;
+                return reAddedNodes;
             }
 
-            List<SketchGridNodeFeature> datas = new List<SketchGridNodeFeature>();
-            Dictionary<SketchGridNodeFeature, List<SketchGridFeature>> tempNodes_Grids = null;
-            if (GridLayer.N_G_Feature.TryGetValue(area, out tempNodes_Grids))
+            List<SketchGridNodeFeature> areaNodes = new List<SketchGridNodeFeature>();
+            Dictionary<SketchGridNodeFeature, List<SketchGridFeature>> nodeGrids = null;
+            if (GridLayer.N_G_Feature.TryGetValue(area, out nodeGrids))
             {
-                datas.AddRange(tempNodes_Grids.Keys);
+                areaNodes.AddRange(nodeGrids.Keys);
             }
 
             foreach (SketchGridNodeFeature nf in nodes)
             {
-                SketchGridNodeFeature nfeature = datas.FirstOrDefault(first => first.Node.Point.Equals2D(nf.Node.Point));
+                SketchGridNodeFeature nfeature = areaNodes.FirstOrDefault(first => first.Node.Point.Equals2D(nf.Node.Point));
                 if (nfeature == null)
                 {
                     // Only X and Y are copied into the new node coordinate.
@@ -443,14 +441,14 @@ namespace SketchLibrary
 
                     ResetUndoRedoItem(nf, nfeature);//Reset dataRowItemArrayBeforeRemoved and items
                 }
-                nodes2.Add(nfeature);
+                reAddedNodes.Add(nfeature);
             }
 
             GridLayer.NodeFeatureSet.ShapeIndices = null;
             GridLayer.NodeFeatureSet.UpdateExtent();
             GridLayer.NodeLayer.AssignFastDrawnStates();
 
-            return nodes2;
+            return reAddedNodes;
         }
 
         private void ReAddAreaGrid(SketchAreaFeature area, List<UndoRedoDataItem_RemoveAreaGrid> di_grids, List<SketchGridNodeFeature> nodes)
@@ -471,23 +469,23 @@ namespace SketchLibrary
         /// </summary>
         private List<SketchGridFeature> ReAddAreaGrid(SketchAreaFeature area, List<SketchGridFeature> grids, List<SketchGridNodeFeature> nodes)
         {
-            List<SketchGridFeature> grids2 = new List<SketchGridFeature>();
+            List<SketchGridFeature> reAddedGrids = new List<SketchGridFeature>();
             if (grids == null || grids.Count == 0)
             {
-                return grids2;
+                return reAddedGrids;
             }
 
             foreach (SketchGridFeature item in grids)
             {
                 SketchGridFeature grid = ReAddAreaGrid(area, item, nodes);
-                grids2.Add(grid);
+                reAddedGrids.Add(grid);
             }
 
             GridLayer.GridFeatureSet.ShapeIndices = null;
             GridLayer.GridFeatureSet.UpdateExtent();
             GridLayer.GridLayer.AssignFastDrawnStates();
 
-            return grids2;
+            return reAddedGrids;
         }
 
         #region Redo

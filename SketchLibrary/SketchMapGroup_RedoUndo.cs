@@ -27,22 +27,22 @@ namespace SketchLibrary
         /// </summary>
         private SketchGridFeature ReAddAreaGrid(SketchAreaFeature area, SketchGridFeature gf, List<SketchGridNodeFeature> nodes)
         {
-            Dictionary<SketchGridNodeFeature, List<SketchGridFeature>> l1;
+            Dictionary<SketchGridNodeFeature, List<SketchGridFeature>> nodeGrids;
             // The per-area maps are created on first use, so an area with no remaining grids still
             // gets entries.
-            if (!GridLayer.N_G_Feature.TryGetValue(area, out l1))
+            if (!GridLayer.N_G_Feature.TryGetValue(area, out nodeGrids))
             {
-                l1 = new Dictionary<SketchGridNodeFeature, List<SketchGridFeature>>();
-                GridLayer.N_G_Feature[area] = l1;
+                nodeGrids = new Dictionary<SketchGridNodeFeature, List<SketchGridFeature>>();
+                GridLayer.N_G_Feature[area] = nodeGrids;
             }
-            Dictionary<SketchGridFeature, List<SketchGridNodeFeature>> l2;
-            if (!GridLayer.G_N_Feature.TryGetValue(area, out l2))
+            Dictionary<SketchGridFeature, List<SketchGridNodeFeature>> gridNodes;
+            if (!GridLayer.G_N_Feature.TryGetValue(area, out gridNodes))
             {
-                l2 = new Dictionary<SketchGridFeature, List<SketchGridNodeFeature>>();
-                GridLayer.G_N_Feature[area] = l2;
+                gridNodes = new Dictionary<SketchGridFeature, List<SketchGridNodeFeature>>();
+                GridLayer.G_N_Feature[area] = gridNodes;
             }
 
-            var dNodes = new List<SketchGridNodeFeature>();
+            var cornerNodes = new List<SketchGridNodeFeature>();
             // The last coordinate closes the ring and repeats the first, so it is skipped;
             // vertices with no matching node in the list are dropped.
             for (var i = 0; i < gf.Geometry.Coordinates.Length - 1; i++)
@@ -50,18 +50,18 @@ namespace SketchLibrary
                 var node = nodes.FirstOrDefault(first => first.Node.Point.Equals2D(gf.Geometry.Coordinates[i]));
                 if (node == null)
                     continue;
-                dNodes.Add(node);
+                cornerNodes.Add(node);
             }
 
-            var cs = new List<Coordinate>();
-            foreach (var n in dNodes)
+            var coordinates = new List<Coordinate>();
+            foreach (var n in cornerNodes)
             {
-                cs.Add(n.Node.Point);
+                coordinates.Add(n.Node.Point);
             }
-            // Close the ring again; this needs at least one matched node, since cs[0] fails on an
-            // empty list.
-            cs.Add(cs[0]);
-            var newGf = new SketchGridFeature(cs);
+            // Close the ring again; this needs at least one matched node, since coordinates[0]
+            // fails on an empty list.
+            coordinates.Add(coordinates[0]);
+            var newGf = new SketchGridFeature(coordinates);
             GridLayer.GridFeatureSet.Features.Add(newGf);
 
             // The attribute values saved at removal are put back, so the cell keeps its former NO
@@ -71,23 +71,23 @@ namespace SketchLibrary
             {
                 NO = Convert.ToInt32(newGf.DataRow["NO"])
             };
-            foreach (var node in dNodes)
+            foreach (var node in cornerNodes)
             {
                 newGf.Grid.NodeNOs.Add(node.Node.NO);
             }
-            l2[newGf] = dNodes;
+            gridNodes[newGf] = cornerNodes;
 
             List<SketchGridFeature> gfs;
-            foreach (var node in dNodes)
+            foreach (var node in cornerNodes)
             {
-                if (l1.TryGetValue(node, out gfs))
+                if (nodeGrids.TryGetValue(node, out gfs))
                 {
                     gfs.Add(newGf);
                 }
                 else
                 {
                     gfs = new List<SketchGridFeature>() { newGf };
-                    l1[node] = gfs;
+                    nodeGrids[node] = gfs;
                 }
                 // Each node's Grids field is rewritten as a comma list of the IDs of all its
                 // grids, e.g. "3,7,12" for three grids, so the new cell is included.
@@ -407,7 +407,7 @@ namespace SketchLibrary
                 interpolatedFeature = new Feature(ips);
                 InterpolatePointFeatureSet.Features.Add(interpolatedFeature);
                 interpolatedFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
-                interpolatedFeature.DataRow["PointType"] = 0;
+                interpolatedFeature.DataRow["PointType"] = (int)EInterpolatePointType.Default;
                 interpolatedFeature.DataRow["LineID"] = lineID;
                 InterpolatePointFeatureSet.ShapeIndices = null;
                 InterpolatePointFeatureSet.UpdateExtent();
@@ -418,16 +418,16 @@ namespace SketchLibrary
             }
             // Density points are read from IncreaseDensityPoints, not from the restored list, so
             // the shown points follow the line's own density setting.
-            var ips2 = li.IncreaseDensityPoints;
-            if (ips2 != null && ips2.Count > 0)
+            var increaseDensityPoints = li.IncreaseDensityPoints;
+            if (increaseDensityPoints != null && increaseDensityPoints.Count > 0)
             {
-                MultiPoint ips = new MultiPoint(ips2.CastToPointArray());
+                MultiPoint ips = new MultiPoint(increaseDensityPoints.CastToPointArray());
                 interpolatedFeature = new Feature(ips);
                 InterpolatePointFeatureSet.Features.Add(interpolatedFeature);
                 interpolatedFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
                 // PointType 0 marks interpolated points and 1 marks density points of the same
                 // line, and each type gets its own category.
-                interpolatedFeature.DataRow["PointType"] = 1;
+                interpolatedFeature.DataRow["PointType"] = (int)EInterpolatePointType.IncreaseDensity;
                 interpolatedFeature.DataRow["LineID"] = lineID;
                 InterpolatePointFeatureSet.ShapeIndices = null;
                 InterpolatePointFeatureSet.UpdateExtent();
