@@ -99,7 +99,7 @@ namespace SketchLibrary
                 // PointType 0 holds a line's interpolated points and PointType 1 its density
                 // points. Only the first match of each is used.
                 var interpolate = InterpolatePointFeatureSet.Features.FirstOrDefault(
-                    first => Convert.ToInt32(first.DataRow["LineID"]) == lineID && Convert.ToInt32(first.DataRow["PointType"]) == 0);
+                    first => Convert.ToInt32(first.DataRow["LineID"]) == lineID && Convert.ToInt32(first.DataRow["PointType"]) == (int)EInterpolatePointType.Default);
                 if (interpolate != null)
                 {
                     interpolateFeatureMapping[lineFeature] = interpolate;
@@ -107,7 +107,7 @@ namespace SketchLibrary
                     (lineFeature as SketchLineFeature).InterpolatedPoints = p;
                 }
                 interpolate = InterpolatePointFeatureSet.Features.FirstOrDefault(
-                    first => Convert.ToInt32(first.DataRow["LineID"]) == lineID && Convert.ToInt32(first.DataRow["PointType"]) == 1);
+                    first => Convert.ToInt32(first.DataRow["LineID"]) == lineID && Convert.ToInt32(first.DataRow["PointType"]) == (int)EInterpolatePointType.IncreaseDensity);
                 if (interpolate != null)
                 {
                     interpolateFeatureMapping_IncreaseDensity[lineFeature] = interpolate;
@@ -155,7 +155,7 @@ namespace SketchLibrary
 
 
                 // Line type numbers are restored only for areas of the default block type.
-                if (areaFeature.BlockType != default(BlockType))
+                if (areaFeature.BlockType != BlockType.Rectangle)
                 {
                     continue;
                 }
@@ -171,7 +171,7 @@ namespace SketchLibrary
                 {
                     continue;
                 }
-                bool isRight = false;
+                bool hasInvalidNumber = false;
                 List<int> lineTypeNumbers = new List<int>();
                 foreach (var str in strs)
                 {
@@ -181,11 +181,11 @@ namespace SketchLibrary
                     }
                     catch
                     {
-                        isRight = true;
+                        hasInvalidNumber = true;
                         break;
                     }
                 }
-                if(isRight)
+                if(hasInvalidNumber)
                 {
                     continue;
                 }
@@ -206,37 +206,37 @@ namespace SketchLibrary
 #region 初始化内插点类别
             // Expects the saved interpolated-point scheme to have at least two categories: index 0
             // is normal and index 1 is density.
-            var scheme1 = interpolateLayer.Symbology as PointScheme;
-            InterpolatedPointCategory = scheme1.Categories[0] as PointCategory;
-            InterpolatedPointCategory_IncreaseDensity = scheme1.Categories[1] as PointCategory;
+            var interpolateScheme = interpolateLayer.Symbology as PointScheme;
+            InterpolatedPointCategory = interpolateScheme.Categories[0] as PointCategory;
+            InterpolatedPointCategory_IncreaseDensity = interpolateScheme.Categories[1] as PointCategory;
 #endregion
 
 #region 初始化原始点类别
-            var scheme = originalLayer.Symbology as PointScheme;
-            teminalPointCategory = scheme.Categories[0] as PointCategory;
-            internalPointCategory = scheme.Categories[1] as PointCategory;
+            var originalScheme = originalLayer.Symbology as PointScheme;
+            teminalPointCategory = originalScheme.Categories[0] as PointCategory;
+            internalPointCategory = originalScheme.Categories[1] as PointCategory;
 #endregion
 
 #region 初始化线的类别
-            var ls = lineLayer.Symbology as LineScheme;
+            var lineScheme = lineLayer.Symbology as LineScheme;
             // Keeps only the first saved line category and rebuilds the two extra ones. This way a
             // reload does not stack duplicate categories.
-            for (int i = ls.Categories.Count - 1; i > 0; i--)
-                ls.Categories.RemoveAt(i);
+            for (int i = lineScheme.Categories.Count - 1; i > 0; i--)
+                lineScheme.Categories.RemoveAt(i);
 
             var symbolizer = lineLayer.Symbolizer as LineSymbolizer;
             symbolizer.Strokes[0].SetColor(Color.Blue);
             symbolizer.SetWidth(2);
-            defaultLineCategory = ls.Categories[0] as LineCategory;
+            defaultLineCategory = lineScheme.Categories[0] as LineCategory;
             defaultLineCategory.LegendItemVisible = true;
 
             LineCategory_I = new LineCategory(Color.Green, 2);
             LineCategory_I.LegendItemVisible = false;
-            ls.Categories.Add(LineCategory_I);
+            lineScheme.Categories.Add(LineCategory_I);
 
             LineCategory_J = new LineCategory(Color.Orange, 2);
             LineCategory_J.LegendItemVisible = false;
-            ls.Categories.Add(LineCategory_J);
+            lineScheme.Categories.Add(LineCategory_J);
 
             ResetLineCategory();
             ResetOriginalPointCategory();
@@ -315,33 +315,33 @@ namespace SketchLibrary
             {
                 // Swapping in a temporary label layer and back forces labels to be rebuilt for the
                 // reloaded features.
-                var v1 = ElevationLayer.LabelLayer;
+                var labelLayer = ElevationLayer.LabelLayer;
                 ElevationLayer.LabelLayer = new MapLabelLayer();
-                ElevationLayer.LabelLayer = v1;
+                ElevationLayer.LabelLayer = labelLayer;
             }
             if (lineLayer.LabelLayer != null)
             {
-                var v1 = lineLayer.LabelLayer;
+                var labelLayer = lineLayer.LabelLayer;
                 lineLayer.LabelLayer = new MapLabelLayer();
-                lineLayer.LabelLayer = v1;
+                lineLayer.LabelLayer = labelLayer;
             }
             if (originalLayer.LabelLayer != null)
             {
-                var v1 = originalLayer.LabelLayer;
+                var labelLayer = originalLayer.LabelLayer;
                 originalLayer.LabelLayer = new MapLabelLayer();
-                originalLayer.LabelLayer = v1;
+                originalLayer.LabelLayer = labelLayer;
             }
             if(interpolateLayer.LabelLayer != null)
             {
-                var v1 = interpolateLayer.LabelLayer;
+                var labelLayer = interpolateLayer.LabelLayer;
                 interpolateLayer.LabelLayer = new MapLabelLayer();
-                interpolateLayer.LabelLayer = v1;
+                interpolateLayer.LabelLayer = labelLayer;
             }
             if(areaLayer.LabelLayer != null)
             {
-                var v1 = areaLayer.LabelLayer;
+                var labelLayer = areaLayer.LabelLayer;
                 areaLayer.LabelLayer = new MapLabelLayer();
-                areaLayer.LabelLayer = v1;
+                areaLayer.LabelLayer = labelLayer;
             }
 #endregion
         }
