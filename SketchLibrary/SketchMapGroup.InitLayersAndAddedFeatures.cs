@@ -76,8 +76,8 @@ namespace SketchLibrary
             this.ElevationLayer = this.Layers.Add(ElevationFeatureSet);
             this.ElevationLayer.LegendText = "高程";
 
-            var pointScheme_Ele = this.ElevationLayer.Symbolizer as PointSymbolizer;
-            var symbol_Ele = pointScheme_Ele.Symbols[0] as SimpleSymbol;
+            var pointSymbolizer_Ele = this.ElevationLayer.Symbolizer as PointSymbolizer;
+            var symbol_Ele = pointSymbolizer_Ele.Symbols[0] as SimpleSymbol;
             symbol_Ele.SetColor(System.Drawing.Color.Blue);
             symbol_Ele.Size = new DotSpatial.Symbology.Size2D(10, 10);
             symbol_Ele.PointShape = DotSpatial.Symbology.PointShape.Star;
@@ -102,15 +102,15 @@ namespace SketchLibrary
             (this.areaLayer as IFeatureLayer).ShowLabels = true;
             this.areaLayer.LegendText = "区块";
 
-            var polygonScheme = (this.areaLayer as IFeatureLayer).Symbolizer as PolygonSymbolizer;
+            var polygonSymbolizer = (this.areaLayer as IFeatureLayer).Symbolizer as PolygonSymbolizer;
 
-            var lineSymb = polygonScheme.OutlineSymbolizer as LineSymbolizer;
+            var lineSymb = polygonSymbolizer.OutlineSymbolizer as LineSymbolizer;
             lineSymb.Strokes[0].SetColor(System.Drawing.Color.Blue);
             // The area outline width is set to 0, so the polygons are drawn by their fill at 50%
             // opacity.
             lineSymb.SetWidth(0);
 
-            var p = (polygonScheme.Patterns[0] as SimplePattern);
+            var p = polygonSymbolizer.Patterns[0] as SimplePattern;
             p.SetFillColor(System.Drawing.Color.LightGray);
             p.Opacity = 0.5f;
 
@@ -248,10 +248,10 @@ namespace SketchLibrary
 
                     }
                 }
-                Dictionary<SketchGridFeature, List<SketchGridNodeFeature>> area;
-                if (this.GridLayer.G_N_Feature.TryGetValue(areaFeature, out area) && area != null)
+                Dictionary<SketchGridFeature, List<SketchGridNodeFeature>> areaGrids;
+                if (this.GridLayer.G_N_Feature.TryGetValue(areaFeature, out areaGrids) && areaGrids != null)
                 {
-                    foreach (var grid in area.Keys)
+                    foreach (var grid in areaGrids.Keys)
                     {
                         UndoRedoDataItem_RemoveAreaGrid item_RemoveAreaGrid = new UndoRedoDataItem_RemoveAreaGrid();
                         item_RemoveAreaGrid.Operator = Operator.RemoveAreaGrid;

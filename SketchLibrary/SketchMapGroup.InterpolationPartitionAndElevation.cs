@@ -133,7 +133,7 @@ namespace SketchLibrary
                 IFeature pointsFeature = new Feature(new MultiPoint(sketchLine.InterpolatedPoints.CastToPointArray()));
                 InterpolatePointFeatureSet.Features.Add(pointsFeature);
                 pointsFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
-                pointsFeature.DataRow["PointType"] = 0;
+                pointsFeature.DataRow["PointType"] = (int)EInterpolatePointType.Default;
                 pointsFeature.DataRow["LineID"] = lineID;
                 // The shape indices are cleared and the extent and vertices refreshed after each
                 // Add, so the fast-drawn layer redraws with the new feature.
@@ -153,7 +153,7 @@ namespace SketchLibrary
                 IFeature pointsFeature = new Feature(new MultiPoint(increaseDensityPoints.CastToPointArray()));
                 InterpolatePointFeatureSet.Features.Add(pointsFeature);
                 pointsFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
-                pointsFeature.DataRow["PointType"] = 1;
+                pointsFeature.DataRow["PointType"] = (int)EInterpolatePointType.IncreaseDensity;
                 pointsFeature.DataRow["LineID"] = lineID;
                 InterpolatePointFeatureSet.ShapeIndices = null;
                 InterpolatePointFeatureSet.UpdateExtent();
@@ -343,7 +343,7 @@ namespace SketchLibrary
                 {
                     curNodes.RemoveAt(0);
                 }
-                points.AddRange((curNodes));
+                points.AddRange(curNodes);
             }
             // In a closed ring the last point repeats the first, so the closing copy is removed.
             // The solver receives each boundary node exactly once.
@@ -514,15 +514,15 @@ namespace SketchLibrary
             }
             string modelDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModelProgram");
             string fullName = Path.Combine(modelDir, "tri.exe");
-            TriangleModel rectModel = new TriangleModel(fullName, "APTA2.DAT", "tri.txt")
+            TriangleModel triangleModel = new TriangleModel(fullName, "APTA2.DAT", "tri.txt")
             {
                 Points = points,
                 Optimization = optimization,
             };
-            rectModel.Run();
+            triangleModel.Run();
             List<GridNode> nodes;
             List<Grid> grids;
-            rectModel.GetResult(out nodes, out grids);
+            triangleModel.GetResult(out nodes, out grids);
             GridLayer.DisplayGrids(feature, nodes, grids);
         }
 
@@ -542,12 +542,12 @@ namespace SketchLibrary
             }
             string modelDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModelProgram");
             string fullName = Path.Combine(modelDir, "tri.exe");
-            TriangleModel_WithHole rectModel = new TriangleModel_WithHole(fullName, "APTA2.DAT", "tri.txt")
+            TriangleModel_WithHole triangleModel = new TriangleModel_WithHole(fullName, "APTA2.DAT", "tri.txt")
             {
                 Points = coordinates,
                 Optimization = optimization,
             };
-            rectModel.Run();
+            triangleModel.Run();
             string errorPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModelProgram", "error.txt");
             if (File.Exists(errorPath))
             {
@@ -565,7 +565,7 @@ namespace SketchLibrary
             {
                 List<GridNode> nodes;
                 List<Grid> grids;
-                rectModel.GetResult(out nodes, out grids);
+                triangleModel.GetResult(out nodes, out grids);
                 GridLayer.DisplayGrids(feature, nodes, grids);
             }
         }

@@ -77,10 +77,10 @@ namespace SketchLibrary
             {
                 string name = feature.DataRow["Name"].ToString();
                 List<SketchGridFeature> features;
-                bool b = GridLayer.GetAreaGridFeatures(feature, out features);
+                bool hasGrid = GridLayer.GetAreaGridFeatures(feature, out features);
                 // An area without a grid aborts the whole merge before anything runs, so a partial
                 // merge never starts.
-                if (!b)
+                if (!hasGrid)
                 {
                     MessageBox.Show(name + "尚未划分网格！");
                     return;
@@ -195,8 +195,8 @@ namespace SketchLibrary
             string programFileName = Path.Combine(appRoot, "merge_q.exe");
             // The external program is expected beside the application in a "ModelProgram" folder;
             // the two names are its input and output files.
-            ModelManagement.MergeGridModel RunModel = new ModelManagement.MergeGridModel(programFileName, "mergegrid.txt", "allgrid.txt", gridsCoordinates);
-            RunModel.Run();
+            ModelManagement.MergeGridModel mergeModel = new ModelManagement.MergeGridModel(programFileName, "mergegrid.txt", "allgrid.txt", gridsCoordinates);
+            mergeModel.Run();
 
             // The undo item is registered and the redo list cleared before the layer changes, so a
             // new merge always discards any pending redo.
@@ -211,7 +211,7 @@ namespace SketchLibrary
 
             List<GridNode> nodes;
             List<Grid> grids;
-            RunModel.GetResult(out nodes, out grids);
+            mergeModel.GetResult(out nodes, out grids);
             //刷新显示
             MergedGridLayer.DisplayGrids(nodes, grids);
             // Read back after DisplayGrids so redo holds the features actually shown, not the raw
@@ -281,8 +281,8 @@ namespace SketchLibrary
             // Uses a different external program and output file from the structured merge but the
             // same input file name.
             string programFileName = Path.Combine(appRoot, "merge.exe");
-            ModelManagement.MergeGridModel_Structureless RunModel = new ModelManagement.MergeGridModel_Structureless(programFileName, "mergegrid.txt", "mergeout.dat", rectanglesCoordinates, trianglesCoordinates);
-            RunModel.Run();
+            ModelManagement.MergeGridModel_Structureless mergeModel = new ModelManagement.MergeGridModel_Structureless(programFileName, "mergegrid.txt", "mergeout.dat", rectanglesCoordinates, trianglesCoordinates);
+            mergeModel.Run();
 
             UndoRedoDataItem_MergeGrid undoRedoDataItem = new UndoRedoDataItem_MergeGrid();
             undoRedoDataItem.Operator = Operator.MergeGrid;
@@ -293,7 +293,7 @@ namespace SketchLibrary
 
             List<GridNode> nodes;
             List<Grid> grids;
-            RunModel.GetResult(out nodes, out grids);
+            mergeModel.GetResult(out nodes, out grids);
             //刷新显示
             MergedGridLayer.DisplayGrids(nodes, grids);
             undoRedoDataItem.Nodes.AddRange(MergedGridLayer.NodeFeatureSet.Features.ToList());
