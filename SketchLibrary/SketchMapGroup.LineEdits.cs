@@ -27,26 +27,26 @@ namespace SketchLibrary
             {
                 return;
             }
-            IFeature ifeature;
-            if (this.originalFeatureMapping_Teminal.TryGetValue(e.Feature, out ifeature))
+            IFeature pointFeature;
+            if (this.originalFeatureMapping_Teminal.TryGetValue(e.Feature, out pointFeature))
             {
-                this.OriginalPointFeatureSet.Features.Remove(ifeature);
+                this.OriginalPointFeatureSet.Features.Remove(pointFeature);
                 this.originalFeatureMapping_Teminal.Remove(e.Feature);
             }
 
-            if (this.originalFeatureMapping_Internal.TryGetValue(e.Feature, out ifeature))
+            if (this.originalFeatureMapping_Internal.TryGetValue(e.Feature, out pointFeature))
             {
-                this.OriginalPointFeatureSet.Features.Remove(ifeature);
+                this.OriginalPointFeatureSet.Features.Remove(pointFeature);
                 this.originalFeatureMapping_Internal.Remove(e.Feature);
             }
-            if (this.interpolateFeatureMapping.TryGetValue(e.Feature, out ifeature))
+            if (this.interpolateFeatureMapping.TryGetValue(e.Feature, out pointFeature))
             {
-                this.InterpolatePointFeatureSet.Features.Remove(ifeature);
+                this.InterpolatePointFeatureSet.Features.Remove(pointFeature);
                 this.interpolateFeatureMapping.Remove(e.Feature);
             }
-            if (this.interpolateFeatureMapping_IncreaseDensity.TryGetValue(e.Feature, out ifeature))
+            if (this.interpolateFeatureMapping_IncreaseDensity.TryGetValue(e.Feature, out pointFeature))
             {
-                this.InterpolatePointFeatureSet.Features.Remove(ifeature);
+                this.InterpolatePointFeatureSet.Features.Remove(pointFeature);
                 this.interpolateFeatureMapping_IncreaseDensity.Remove(e.Feature);
             }
             // Setting the shape indices to null and updating the extent rebuilds the point sets'
@@ -94,34 +94,34 @@ namespace SketchLibrary
                 // would record its own undo entries; the areas are already recorded inside this
                 // line's undo item.
                 this.AreaFeatureSet.FeatureRemoved -= this.AreaFeatureSet_FeatureRemoved;
-                foreach(UndoRedoDataItem_RemoveArea uda in removeLineDataItem.RemovedAreas)
+                foreach(UndoRedoDataItem_RemoveArea areaDataItem in removeLineDataItem.RemovedAreas)
                 {
                     // Nodes and grids are gathered before ClearAreaFeatureGrid runs, because that
                     // call clears the data these lookups read.
                     Dictionary<SketchGridNodeFeature, List< SketchGridFeature >> nodesResult;
-                    if (GridLayer.N_G_Feature.TryGetValue(uda.Item as SketchAreaFeature, out nodesResult) && nodesResult != null)
+                    if (GridLayer.N_G_Feature.TryGetValue(areaDataItem.Item as SketchAreaFeature, out nodesResult) && nodesResult != null)
                     {
                         foreach(IFeature node in nodesResult.Keys)
                         {
                             UndoRedoDataItem_RemoveAreaNode removedNode = new UndoRedoDataItem_RemoveAreaNode { Operator = Operator.RemoveAreaNode, Item = node };
-                            uda.RemovedNodes.Add(removedNode);
+                            areaDataItem.RemovedNodes.Add(removedNode);
                         }
                     }
 
                     Dictionary<SketchGridFeature, List<SketchGridNodeFeature>> gridResult;
-                    if (GridLayer.G_N_Feature.TryGetValue(uda.Item as SketchAreaFeature, out gridResult) && gridResult != null)
+                    if (GridLayer.G_N_Feature.TryGetValue(areaDataItem.Item as SketchAreaFeature, out gridResult) && gridResult != null)
                     {
                         foreach(SketchGridFeature grid in gridResult.Keys)
                         {
                             UndoRedoDataItem_RemoveAreaGrid removedGrid = new UndoRedoDataItem_RemoveAreaGrid { Operator = Operator.RemoveAreaGrid, Item = grid };
-                            uda.RemovedGrids.Add(removedGrid);
+                            areaDataItem.RemovedGrids.Add(removedGrid);
                         }
                     }
                     // The area is removed before its grid is cleared; the undo-redo branch below
                     // clears first. In both branches the handler is unhooked, so the order only
                     // matters to ClearAreaFeatureGrid itself.
-                    this.AreaFeatureSet.Features.Remove(uda.Item);
-                    GridLayer.ClearAreaFeatureGrid(uda.Item as SketchAreaFeature);
+                    this.AreaFeatureSet.Features.Remove(areaDataItem.Item);
+                    GridLayer.ClearAreaFeatureGrid(areaDataItem.Item as SketchAreaFeature);
                 }
                 // Rehooked only after every dependent area is gone, so later user deletions of
                 // areas are recorded again.
@@ -181,8 +181,8 @@ namespace SketchLibrary
                 Coordinate[] coordinates = new Coordinate[affectedFeature.Geometry.Coordinates.Length];
                 for (int i = 0; i < coordinates.Length; i++)
                 {
-                    Coordinate ordinate = affectedFeature.Geometry.Coordinates[i];
-                    coordinates[i] = new Coordinate(ordinate.X, ordinate.Y);
+                    Coordinate coordinate = affectedFeature.Geometry.Coordinates[i];
+                    coordinates[i] = new Coordinate(coordinate.X, coordinate.Y);
                 }
                 UndoRedoDataItem_MovePoint_Line movePointDataItem = new UndoRedoDataItem_MovePoint_Line
                 {

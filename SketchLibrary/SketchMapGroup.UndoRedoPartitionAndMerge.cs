@@ -25,13 +25,13 @@ namespace SketchLibrary
             // Event handlers are detached while features are removed, so the layer's own
             // FeatureRemoved logic does not run for these removals. They are reattached before the
             // original features are re-added.
-            foreach (var obj in di.AreaFeatures)
+            foreach (var areaFeature in di.AreaFeatures)
             {
-                SketchAreaFeature sf = obj as SketchAreaFeature;
+                SketchAreaFeature sf = areaFeature as SketchAreaFeature;
                 if (sf == null) continue;
 
                 List<IFeature> nodes;
-                if (di.NodeFeatures.TryGetValue(obj, out nodes))
+                if (di.NodeFeatures.TryGetValue(areaFeature, out nodes))
                 {
                     foreach (var node in nodes)
                     {
@@ -42,11 +42,11 @@ namespace SketchLibrary
                 GridLayer.N_G_Feature.Remove(sf);
 
                 List<IFeature> grids;
-                if (di.GridFeatures.TryGetValue(obj, out grids))
+                if (di.GridFeatures.TryGetValue(areaFeature, out grids))
                 {
-                    foreach (var cf in grids)
+                    foreach (var grid in grids)
                     {
-                        GridLayer.GridFeatureSet.Features.Remove(cf);
+                        GridLayer.GridFeatureSet.Features.Remove(grid);
                     }
                 }
 
@@ -56,14 +56,14 @@ namespace SketchLibrary
             // recover the original grid node
             GridLayer.NodeFeatureSet.FeatureRemoved += GridLayer.NodeFeatureSet_FeatureRemoved;
             GridLayer.GridFeatureSet.FeatureRemoved += GridLayer.GridFeatureSet_FeatureRemoved;
-            foreach (var obj in di.AreaFeatures)
+            foreach (var areaFeature in di.AreaFeatures)
             {
-                SketchAreaFeature sf = obj as SketchAreaFeature;
+                SketchAreaFeature sf = areaFeature as SketchAreaFeature;
                 if (sf == null) continue;
 
                 List<SketchGridNodeFeature> reaNodes = new List<SketchGridNodeFeature>();
                 List<IFeature> nodes;
-                if (di.OriginalNodeFeatures.TryGetValue(obj, out nodes))
+                if (di.OriginalNodeFeatures.TryGetValue(areaFeature, out nodes))
                 {
                     // ReAddAreaNode returns the features actually placed on the layer. These may
                     // be new instances, not the ones stored in di.
@@ -83,7 +83,7 @@ namespace SketchLibrary
                 
 
                 List<IFeature> grids;
-                if (di.OriginalGridFeatures.TryGetValue(obj, out grids))
+                if (di.OriginalGridFeatures.TryGetValue(areaFeature, out grids))
                 {
                     List<SketchGridFeature> lstGrids = grids.Select(item => item as SketchGridFeature).ToList();
                     // reaNodes is passed along so that grids attach to the nodes just re-added.
@@ -113,13 +113,13 @@ namespace SketchLibrary
             GridLayer.NodeFeatureSet.FeatureRemoved -= GridLayer.NodeFeatureSet_FeatureRemoved;
             GridLayer.GridFeatureSet.FeatureRemoved -= GridLayer.GridFeatureSet_FeatureRemoved;
 
-            foreach (var obj in di.AreaFeatures)
+            foreach (var areaFeature in di.AreaFeatures)
             {
-                SketchAreaFeature sf = obj as SketchAreaFeature;
+                SketchAreaFeature sf = areaFeature as SketchAreaFeature;
                 if (sf == null) continue;
 
                 List<IFeature> nodes;
-                if (di.OriginalNodeFeatures.TryGetValue(obj, out nodes))
+                if (di.OriginalNodeFeatures.TryGetValue(areaFeature, out nodes))
                 {
                     foreach (var node in nodes)
                     {
@@ -130,11 +130,11 @@ namespace SketchLibrary
                 GridLayer.N_G_Feature.Remove(sf);
 
                 List<IFeature> grids;
-                if (di.OriginalGridFeatures.TryGetValue(obj, out grids))
+                if (di.OriginalGridFeatures.TryGetValue(areaFeature, out grids))
                 {
-                    foreach (var cf in grids)
+                    foreach (var grid in grids)
                     {
-                        GridLayer.GridFeatureSet.Features.Remove(cf);
+                        GridLayer.GridFeatureSet.Features.Remove(grid);
                     }
                 }
 
@@ -144,14 +144,14 @@ namespace SketchLibrary
             // recover the grided node
             GridLayer.NodeFeatureSet.FeatureRemoved += GridLayer.NodeFeatureSet_FeatureRemoved;
             GridLayer.GridFeatureSet.FeatureRemoved += GridLayer.GridFeatureSet_FeatureRemoved;
-            foreach (var obj in di.AreaFeatures)
+            foreach (var areaFeature in di.AreaFeatures)
             {
-                SketchAreaFeature sf = obj as SketchAreaFeature;
+                SketchAreaFeature sf = areaFeature as SketchAreaFeature;
                 if (sf == null) continue;
 
                 List<SketchGridNodeFeature> reaNodes = new List<SketchGridNodeFeature>();
                 List<IFeature> nodes;
-                if (di.NodeFeatures.TryGetValue(obj, out nodes))
+                if (di.NodeFeatures.TryGetValue(areaFeature, out nodes))
                 {
                     // Same re-keying as in undo. di.NodeFeatures and di.GridFeatures must end up
                     // holding the instances now on the layer, so the next undo can remove them.
@@ -168,7 +168,7 @@ namespace SketchLibrary
 
 
                 List<IFeature> grids;
-                if (di.GridFeatures.TryGetValue(obj, out grids))
+                if (di.GridFeatures.TryGetValue(areaFeature, out grids))
                 {
                     List<SketchGridFeature> lstGrids = grids.Select(item => item as SketchGridFeature).ToList();
                     List<SketchGridFeature> reaGrids = ReAddAreaGrid(sf, lstGrids, reaNodes);
@@ -316,17 +316,17 @@ namespace SketchLibrary
         /// </summary>
         private SketchMergedGridFeature ReAddMergedGrid(SketchMergedGridFeature grid)
         {
-            List<SketchMergedGridNodeFeature> fallNodes = new List<SketchMergedGridNodeFeature>();
+            List<SketchMergedGridNodeFeature> cornerNodes = new List<SketchMergedGridNodeFeature>();
             for (int i = 0; i < grid.Geometry.Coordinates.Length - 1; i++)
             {
                 SketchMergedGridNodeFeature nodeFea =
                     MergedGridLayer.NodeFeatureSet.Features.FirstOrDefault(first => first.Geometry.Coordinates[0].Equals2D(grid.Geometry.Coordinates[i])) as SketchMergedGridNodeFeature;
                 if (nodeFea == null) continue;
-                fallNodes.Add(nodeFea);
+                cornerNodes.Add(nodeFea);
             }
 
             List<Coordinate> coords = new List<Coordinate>();
-            foreach (var node in fallNodes)
+            foreach (var node in cornerNodes)
             {
                 // The polygon is built from the nodes' own points rather than the stored grid
                 // geometry, so it follows where the nodes are now.
@@ -343,7 +343,7 @@ namespace SketchLibrary
                 NO = Convert.ToInt32(newGridFea.DataRow["NO"])
             };
 
-            foreach (var nodeFea in fallNodes)
+            foreach (var nodeFea in cornerNodes)
             {
                 newGridFea.Grid.NodeNOs.Add(nodeFea.Node.NO);
             }
@@ -374,8 +374,8 @@ namespace SketchLibrary
 
             // G_N_Feature and N_G_Feature are kept in step: the grid maps to its nodes, and each
             // node lists every grid that uses it.
-            MergedGridLayer.G_N_Feature[newGridFea] = fallNodes;
-            foreach (var nodeFea in fallNodes)
+            MergedGridLayer.G_N_Feature[newGridFea] = cornerNodes;
+            foreach (var nodeFea in cornerNodes)
             {
                 List<SketchMergedGridFeature> grids;
                 if (MergedGridLayer.N_G_Feature.TryGetValue(nodeFea, out grids))
@@ -390,13 +390,13 @@ namespace SketchLibrary
 
                 // "Grids" on the node is rewritten as the comma-joined IDs of all grids listed for
                 // it, in list order. For example, grids with IDs 3 and 7 give "3,7".
-                string id = grids[0].DataRow["ID"].ToString();
+                string gridIDs = grids[0].DataRow["ID"].ToString();
                 for (int i = 1; i < grids.Count; i++)
                 {
-                    id = id + "," + grids[i].DataRow["ID"].ToString();
+                    gridIDs = gridIDs + "," + grids[i].DataRow["ID"].ToString();
                 }
 
-                nodeFea.DataRow["Grids"] = id;
+                nodeFea.DataRow["Grids"] = gridIDs;
             }
 
             ResetUndoRedoItem(grid, newGridFea);
@@ -450,7 +450,7 @@ namespace SketchLibrary
             // Nodes go back first so ReAddMergedGrid can find them by position. di.Item is then
             // pointed at the new grid instance, so a later redo removes the feature actually on
             // the layer.
-            List<SketchMergedGridNodeFeature> reaNodes = ReAddMergedNode(di.RemovedNodes.Select(item => item as SketchMergedGridNodeFeature).ToList());
+            ReAddMergedNode(di.RemovedNodes.Select(item => item as SketchMergedGridNodeFeature).ToList());
 
             SketchMergedGridFeature gridFeature = di.Item as SketchMergedGridFeature;
             SketchMergedGridFeature reaGridFea = ReAddMergedGrid(gridFeature);
@@ -516,7 +516,7 @@ namespace SketchLibrary
         {
             // Same sequence as Undo_RemoveMergedGrid: nodes first, then the grid, then di.Item is
             // updated to the live instance.
-            List<SketchMergedGridNodeFeature> reaNodes = ReAddMergedNode(di.GridNodes.Select(item => item as SketchMergedGridNodeFeature).ToList());
+            ReAddMergedNode(di.GridNodes.Select(item => item as SketchMergedGridNodeFeature).ToList());
 
             SketchMergedGridFeature gridFeature = di.Item as SketchMergedGridFeature;
             SketchMergedGridFeature reaGridFea = ReAddMergedGrid(gridFeature);
