@@ -303,8 +303,8 @@ namespace SketchLibrary {
 
 
         /// <summary>
-        /// The category and style properties below can be set only inside this class, presumably
-        /// from InitFeatureSets.
+        /// The category and style properties below can be set only inside this class, by
+        /// InitFeatureSets and Deserialize.
         /// </summary>
         public PointCategory InterpolatedPointCategory {
             get;

@@ -293,36 +293,36 @@ namespace SketchLibrary
             int lineID = Convert.ToInt32(line.DataRow["ID"]);
             if (line.InterpolatedPoints != null && line.InterpolatedPoints.Count > 0)
             {
-                IFeature interpolateD = new Feature(new MultiPoint(EnumerableExt.CastToPointArray(line.InterpolatedPoints)));
-                InterpolatePointFeatureSet.Features.Add(interpolateD);
-                interpolateD.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
-                interpolateD.DataRow["PointType"] = (int)EInterpolatePointType.Default;
-                interpolateD.DataRow["LineID"] = lineID;
+                IFeature pointsFeature = new Feature(new MultiPoint(EnumerableExt.CastToPointArray(line.InterpolatedPoints)));
+                InterpolatePointFeatureSet.Features.Add(pointsFeature);
+                pointsFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
+                pointsFeature.DataRow["PointType"] = (int)EInterpolatePointType.Default;
+                pointsFeature.DataRow["LineID"] = lineID;
 
                 InterpolatePointFeatureSet.ShapeIndices = null;
                 InterpolatePointFeatureSet.UpdateExtent();
                 interpolateLayer.AssignFastDrawnStates();
                 InterpolatePointFeatureSet.InvalidateVertices();
-                interpolateLayer.SetCategory(interpolateD, InterpolatedPointCategory);
-                interpolateFeatureMapping[line] = interpolateD;
+                interpolateLayer.SetCategory(pointsFeature, InterpolatedPointCategory);
+                interpolateFeatureMapping[line] = pointsFeature;
             }
             // This reads IncreaseDensityPoints, while Undo_RemoveLine copies
             // InterpolatedPoints_IncreaseDensity.
             var points = line.IncreaseDensityPoints;
             if (points != null && points.Count > 0)
             {
-                IFeature interpolateD = new Feature(new MultiPoint(EnumerableExt.CastToPointArray(points)));
-                InterpolatePointFeatureSet.Features.Add(interpolateD);
-                interpolateD.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
-                interpolateD.DataRow["PointType"] = (int)EInterpolatePointType.IncreaseDensity;
-                interpolateD.DataRow["LineID"] = lineID;
+                IFeature pointsFeature = new Feature(new MultiPoint(EnumerableExt.CastToPointArray(points)));
+                InterpolatePointFeatureSet.Features.Add(pointsFeature);
+                pointsFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
+                pointsFeature.DataRow["PointType"] = (int)EInterpolatePointType.IncreaseDensity;
+                pointsFeature.DataRow["LineID"] = lineID;
 
                 InterpolatePointFeatureSet.ShapeIndices = null;
                 InterpolatePointFeatureSet.UpdateExtent();
                 interpolateLayer.AssignFastDrawnStates();
                 InterpolatePointFeatureSet.InvalidateVertices();
-                interpolateLayer.SetCategory(interpolateD, InterpolatedPointCategory_IncreaseDensity);
-                interpolateFeatureMapping_IncreaseDensity[line] = interpolateD;
+                interpolateLayer.SetCategory(pointsFeature, InterpolatedPointCategory_IncreaseDensity);
+                interpolateFeatureMapping_IncreaseDensity[line] = pointsFeature;
             }
 
             ResetIncreaseDensityCategory();
