@@ -579,7 +579,7 @@ namespace SketchLibrary
             // count, [2] the quadrilateral count and [3] the triangle count. Token [1] is not
             // read.
             bool isFirstLine = true;
-            int gridNum = 0;
+            int nodeNum = 0;
             int quadNum = 0;
             int triNum = 0;
             List<string[]> contents = new List<string[]>();
@@ -602,7 +602,7 @@ namespace SketchLibrary
                         {
                             if (allContent.Length >= 4)
                             {
-                                gridNum = Convert.ToInt32(allContent[0]);
+                                nodeNum = Convert.ToInt32(allContent[0]);
                                 quadNum = Convert.ToInt32(allContent[2]);
                                 triNum = Convert.ToInt32(allContent[3]);
                                 isFirstLine = false;
@@ -618,14 +618,14 @@ namespace SketchLibrary
             }
 
             //读取节点
-            var nodeContents = contents.Take(gridNum).Where(item => item.Length == 3).ToList();//每个节点占据3个主要元素
+            var nodeContents = contents.Take(nodeNum).Where(item => item.Length == 3).ToList();//每个节点占据3个主要元素
             //读取四边形网格
-            var quadContents = contents.Skip(gridNum).Take(quadNum).Where(item => item.Length == 5).ToList();//每个网格占据5个主要元素
+            var quadContents = contents.Skip(nodeNum).Take(quadNum).Where(item => item.Length == 5).ToList();//每个网格占据5个主要元素
             //读取三角形网格
-            var triContents = contents.Skip(gridNum + quadNum).Take(triNum).Where(item => item.Length == 4).ToList();//每个三角形网格占据4个主要元素
+            var triContents = contents.Skip(nodeNum + quadNum).Take(triNum).Where(item => item.Length == 4).ToList();//每个三角形网格占据4个主要元素
 
             // If any section comes up short, nothing is imported and nothing is displayed.
-            if (nodeContents.Count != gridNum || quadContents.Count != quadNum || triContents.Count != triNum)
+            if (nodeContents.Count != nodeNum || quadContents.Count != quadNum || triContents.Count != triNum)
                 return;
 
             foreach (string[] nodeContent in nodeContents)
@@ -677,16 +677,16 @@ namespace SketchLibrary
             //去掉错误的网格
             for (int i = 0; i < grids.Count; i++)
             {
-                bool right = false;
+                bool hasMissingNode = false;
                 foreach (int nodeNO in grids[i].NodeNOs)
                 {
                     if (nodes.Count(item => item.NO == nodeNO) == 0)
                     {
-                        right = true;
+                        hasMissingNode = true;
                         break;
                     }
                 }
-                if (right)
+                if (hasMissingNode)
                 {
                     grids.RemoveAt(i);
                     i--;
@@ -695,16 +695,16 @@ namespace SketchLibrary
             //去掉未被网格关联的节点
             for (int i = 0; i < nodes.Count; i++)
             {
-                bool right = true;
+                bool isUnused = true;
                 foreach (Grid grid in grids)
                 {
                     if (grid.NodeNOs.Contains(nodes[i].NO))
                     {
-                        right = false;
+                        isUnused = false;
                         break;
                     }
                 }
-                if (right)
+                if (isUnused)
                 {
                     nodes.RemoveAt(i);
                     i--;
