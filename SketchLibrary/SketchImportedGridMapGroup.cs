@@ -418,8 +418,7 @@ namespace SketchLibrary
             OpenFileDialog openFile = new OpenFileDialog();
             openFile.Filter = fileFilter;
             openFile.Multiselect = false;
-            DialogResult result = openFile.ShowDialog();
-            if (result != System.Windows.Forms.DialogResult.OK)
+            if (openFile.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 return;
 
             //读取到网格和节点后在生成IFeature之前，记录原始数据，一起构造撤销重做命令项
@@ -791,8 +790,8 @@ namespace SketchLibrary
             GridFeatureSet.InvalidateVertices();
 
 
-            ((IRenderable)ParentMapFrame.MapFrame).Invalidate();
-            ((IRenderable)ParentMapFrame).Invalidate();
+            ParentMapFrame.MapFrame.Invalidate();
+            ParentMapFrame.Invalidate();
 
             //网格和节点关联
             foreach (KeyValuePair<SketchImportedGridNodeFeature, List<SketchImportedGridFeature>> kvp in n_g_Feature)
