@@ -64,22 +64,22 @@ namespace SketchLibrary
             foreach (DotSpatial.Data.PartRange part in shape.Parts)
             {
                 var cList = new List<Coordinate>();
-                // m walks the flat M and Z arrays alongside the part's vertices, starting at the
-                // part's first vertex.
-                var m = part.StartIndex;
+                // vertexIndex walks the flat M and Z arrays alongside the part's vertices, starting
+                // at the part's first vertex.
+                var vertexIndex = part.StartIndex;
                 foreach (DotSpatial.Data.Vertex vert in part)
                 {
                     Coordinate c = new Coordinate(vert.X, vert.Y);
                     if (M != null && M.Length != 0)
                     {
-                        c.M = M[m];
+                        c.M = M[vertexIndex];
                     }
 
                     if (Z != null && Z.Length != 0)
                     {
-                        c.Z = Z[m];
+                        c.Z = Z[vertexIndex];
                     }
-                    m++;
+                    vertexIndex++;
                     cList.Add(c);
                 }
 
@@ -109,13 +109,13 @@ namespace SketchLibrary
             foreach (ILinearRing hole in interiorsList)
             {
                 ILinearRing holeRing = hole;
-                Envelope holeEnvelope = null;
+                Envelope minShellEnvelope = null;
                 Envelope holeRingExtent = holeRing.EnvelopeInternal;
                 Coordinate holePoint = holeRing.Coordinates[0];
                 int shellIndex = -1;
-                for (int shellIndex2 = 0; shellIndex2 < exteriorsList.Count; shellIndex2++)
+                for (int j = 0; j < exteriorsList.Count; j++)
                 {
-                    ILinearRing shellRing = exteriorsList[shellIndex2];
+                    ILinearRing shellRing = exteriorsList[j];
                     Envelope shellEnvelope = shellRing.EnvelopeInternal;
                     // The envelope test is a cheap filter before the exact point-in-ring test.
                     if (!shellEnvelope.Contains(holeRingExtent)) continue;
@@ -125,10 +125,10 @@ namespace SketchLibrary
                         !FeatureSet.PointInList(holePoint, shellRing.Coordinates)) continue;
                     // Among shells that contain the hole, the smallest nested one wins, so a hole
                     // goes to its nearest enclosing shell.
-                    if (holeEnvelope == null || holeEnvelope.Contains(shellEnvelope))
+                    if (minShellEnvelope == null || minShellEnvelope.Contains(shellEnvelope))
                     {
-                        holeEnvelope = shellEnvelope;
-                        shellIndex = shellIndex2;
+                        minShellEnvelope = shellEnvelope;
+                        shellIndex = j;
                     }
                 }
                 // A hole that fits inside no shell is dropped.
