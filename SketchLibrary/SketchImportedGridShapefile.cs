@@ -108,8 +108,7 @@ namespace SketchLibrary
             }
             else
             {
-                IMultiPolygon mp = FeatureGeometryFactory.CreateMultiPolygon(polygons);
-                result = mp;
+                result = FeatureGeometryFactory.CreateMultiPolygon(polygons);
             }
             return new SketchImportedGridFeature(result)
             {

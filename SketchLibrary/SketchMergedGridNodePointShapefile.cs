@@ -56,11 +56,10 @@ namespace SketchLibrary
                 FeatureGeometryFactory.CreatePoint(new Coordinate());
                 geom = FeatureGeometryFactory.CreatePoint(c);
             }
-            IFeature f = new SketchMergedGridNodeFeature(geom)
+            return new SketchMergedGridNodeFeature(geom)
             {
                 ParentFeatureSet = this, ShapeIndex = shape, DataRow = AttributesPopulated == true ? DataTable.Rows[index] : Attributes.SupplyPageOfData(index, 1).Rows[0]
             };
-            return f;
         }
     }
 }

@@ -143,19 +143,16 @@ namespace SketchLibrary
             // A single shell gives a Polygon; several give a MultiPolygon.
             if (polySet.Length == 1)
             {
-                IPolygon pol = polySet[0];
-                geom = pol;
+                geom = polySet[0];
             }
             else
             {
-                IMultiPolygon pol = FeatureGeometryFactory.CreateMultiPolygon(polySet);
-                geom = pol;
+                geom = FeatureGeometryFactory.CreateMultiPolygon(polySet);
             }
-            IFeature f = new SketchMergedGridFeature(geom)
+            return new SketchMergedGridFeature(geom)
             {
                 ParentFeatureSet = this, ShapeIndex = shape, DataRow = AttributesPopulated == true ? DataTable.Rows[index] : Attributes.SupplyPageOfData(index, 1).Rows[0]
             };
-            return f;
         }
     }
 }
