@@ -56,7 +56,6 @@ namespace SketchLibrary
                     c.Z = Z[shp.StartIndex];
                 }
                 if (FeatureGeometryFactory == null) FeatureGeometryFactory = NetTopologySuite.Geometries.GeometryFactory.Default;
-                FeatureGeometryFactory.CreatePoint(new Coordinate());
                 geometry = FeatureGeometryFactory.CreatePoint(c);
             }
             // When attributes are not loaded, a one-row page is read for this index, so the row is

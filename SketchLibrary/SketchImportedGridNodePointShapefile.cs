@@ -38,7 +38,6 @@ namespace SketchLibrary
                     c.Z = Z[shape.StartIndex];
                 if (FeatureGeometryFactory == null)
                     FeatureGeometryFactory = NetTopologySuite.Geometries.GeometryFactory.Default;
-                FeatureGeometryFactory.CreatePoint(new Coordinate());
                 point = FeatureGeometryFactory.CreatePoint(c);
             }
             return new SketchImportedGridNodeFeature(point)

@@ -53,7 +53,6 @@ namespace SketchLibrary
                 }
 
                 if (FeatureGeometryFactory == null) FeatureGeometryFactory = NetTopologySuite.Geometries.GeometryFactory.Default;
-                FeatureGeometryFactory.CreatePoint(new Coordinate());
                 geom = FeatureGeometryFactory.CreatePoint(c);
             }
             return new SketchMergedGridNodeFeature(geom)
