@@ -61,7 +61,7 @@ namespace SketchLibrary
 
             g = new GradientStop();
             g.Offset = 0.4;
-            g.Color = new System.Windows.Media.Color() { A = 255, R = 0, G = 166, B = 166 }; ;
+            g.Color = new System.Windows.Media.Color() { A = 255, R = 0, G = 166, B = 166 };
             gsc.Add(g);
 
             g = new GradientStop();
@@ -71,7 +71,7 @@ namespace SketchLibrary
 
             g = new GradientStop();
             g.Offset = 0.8;
-            g.Color = new System.Windows.Media.Color() { A = 255, R = 255, G = 255, B = 0 }; ;
+            g.Color = new System.Windows.Media.Color() { A = 255, R = 255, G = 255, B = 0 };
             gsc.Add(g);
 
             g = new GradientStop();

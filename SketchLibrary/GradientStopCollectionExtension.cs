@@ -50,22 +50,19 @@ namespace SketchLibrary
                 }
             }
 
-            System.Windows.Media.Color c = new Color()
+            return new Color()
             {
                 ScA = (float)((offset - smallOne.Offset) * (bigOne.Color.ScA - smallOne.Color.ScA) / (bigOne.Offset - smallOne.Offset) + smallOne.Color.ScA),
                 ScR = (float)((offset - smallOne.Offset) * (bigOne.Color.ScR - smallOne.Color.ScR) / (bigOne.Offset - smallOne.Offset) + smallOne.Color.ScR),
                 ScG = (float)((offset - smallOne.Offset) * (bigOne.Color.ScG - smallOne.Color.ScG) / (bigOne.Offset - smallOne.Offset) + smallOne.Color.ScG),
                 ScB = (float)((offset - smallOne.Offset) * (bigOne.Color.ScB - smallOne.Color.ScB) / (bigOne.Offset - smallOne.Offset) + smallOne.Color.ScB)
             };
-
-            return c;
         }
 
         public static System.Drawing.Color GetRelativeSystemDrawingColor(this GradientStopCollection gsc, double offset)
         {
             Color c = GetRelativeColor(gsc, offset); 
-            System.Drawing.Color cd = System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
-            return cd;
+            return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
     }
 }
