@@ -85,7 +85,7 @@ namespace SketchLibrary
         /// With 3 the step is 0.25, so offsets 0.25, 0.5 and 0.75 are requested, each square-rooted
         /// inside GetRelativeColor. A count of zero or less gives an empty array.
         /// </summary>
-        public static System.Drawing.Color[] GetColorsFormStarAndEndColor(System.Drawing.Color begin, System.Drawing.Color end, int emptyColorCount)
+        public static System.Drawing.Color[] GetColorsFromStartAndEndColor(System.Drawing.Color begin, System.Drawing.Color end, int emptyColorCount)
         {
             GradientStopCollection gsc = new GradientStopCollection();
 
