@@ -295,7 +295,7 @@ namespace SketchLibrary
                 UndoRedoDataItem_RemoveAreaGrid item = new UndoRedoDataItem_RemoveAreaGrid();
                 item.Operator = Operator.RemoveAreaGrid;
                 item.Item = removedFeature;
-                item.RemovedNodes.AddRange(nodes.Select(item2 => item2 as IFeature));
+                item.RemovedNodes.AddRange(nodes);
                 UndoRedoManagement.Instance.Add(item);
                 // Any new deletion ends the redo chain, so pending redos are dropped.
                 UndoRedoManagement.Instance.RedoList.Clear();//清空恢复队列
