@@ -160,8 +160,7 @@ namespace SketchLibrary
 
                 // This is a quadratic scan: 100 density points against 1000 interpolated points
                 // take up to 100,000 comparisons.
-                IEnumerable<Coordinate> tmpInterpolatedPoints_IncreaseDensity = InterpolatedPoints_IncreaseDensity.Where(item => InterpolatedPoints.Count(cnt => cnt.Equals2D(item) == true) == 0);
-                return tmpInterpolatedPoints_IncreaseDensity.ToList();
+                return InterpolatedPoints_IncreaseDensity.Where(item => InterpolatedPoints.Count(point => point.Equals2D(item) == true) == 0).ToList();
             }
         }
 
