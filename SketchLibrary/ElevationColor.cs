@@ -61,7 +61,7 @@ namespace SketchLibrary
 
             g = new GradientStop();
             g.Offset = 0.4;
-            g.Color = new System.Windows.Media.Color() { A = 255, R = 0, G = 166, B = 166 }; ;
+            g.Color = new System.Windows.Media.Color() { A = 255, R = 0, G = 166, B = 166 };
             gsc.Add(g);
 
             g = new GradientStop();
@@ -71,7 +71,7 @@ namespace SketchLibrary
 
             g = new GradientStop();
             g.Offset = 0.8;
-            g.Color = new System.Windows.Media.Color() { A = 255, R = 255, G = 255, B = 0 }; ;
+            g.Color = new System.Windows.Media.Color() { A = 255, R = 255, G = 255, B = 0 };
             gsc.Add(g);
 
             g = new GradientStop();
@@ -85,7 +85,7 @@ namespace SketchLibrary
         /// With 3 the step is 0.25, so offsets 0.25, 0.5 and 0.75 are requested, each square-rooted
         /// inside GetRelativeColor. A count of zero or less gives an empty array.
         /// </summary>
-        public static System.Drawing.Color[] GetColorsFormStarAndEndColor(System.Drawing.Color begin, System.Drawing.Color end, int emptyColorCount)
+        public static System.Drawing.Color[] GetColorsFromStartAndEndColor(System.Drawing.Color begin, System.Drawing.Color end, int emptyColorCount)
         {
             GradientStopCollection gsc = new GradientStopCollection();
 
