@@ -299,7 +299,7 @@ namespace GridPartition
                 // snappable category.
                 var ptFeat = new Feature(new MultiPoint(regeneratedInterpolatePoints.CastToPointArray()));
                 SketchMapGroup.InterpolatePointFeatureSet.Features.Add(ptFeat);
-                ptFeat.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
+                ptFeat.DataRow["ID"] = ElementID.Instance.InterpolatedPointID;
                 ptFeat.DataRow["LineID"] = lineId;
                 ptFeat.DataRow["PointType"] = 0;
                 SketchMapGroup.InterpolatePointFeatureSet.ShapeIndices = null;
@@ -316,7 +316,7 @@ namespace GridPartition
                 // category.
                 var ptFeat = new Feature(new MultiPoint(lineFeature.IncreaseDensityPoints.CastToPointArray()));
                 SketchMapGroup.InterpolatePointFeatureSet.Features.Add(ptFeat);
-                ptFeat.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
+                ptFeat.DataRow["ID"] = ElementID.Instance.InterpolatedPointID;
                 ptFeat.DataRow["LineID"] = lineId;
                 ptFeat.DataRow["PointType"] = 1;
                 SketchMapGroup.InterpolatePointFeatureSet.ShapeIndices = null;

@@ -578,9 +578,9 @@ namespace GridPartition
                     LineCategory_I = this.activeSketchGroup == null ? null : this.activeSketchGroup.LineCategory_I,
                     LineCategory_J = this.activeSketchGroup == null ? null : this.activeSketchGroup.LineCategory_J
                 };
-                this.moveVertexFunction.VertextMoved += MoveVertexFunction_VertextMoved;
-                this.moveVertexFunction.VertextAdded += MoveVertexFunction_VertextAdded;
-                this.moveVertexFunction.VertextRemoved += MoveVertexFunction_VertextRemoved;
+                this.moveVertexFunction.VertexMoved += MoveVertexFunction_VertexMoved;
+                this.moveVertexFunction.VertexAdded += MoveVertexFunction_VertexAdded;
+                this.moveVertexFunction.VertexRemoved += MoveVertexFunction_VertexRemoved;
                 this.moveVertexFunction.LineInterpolated += MoveVertexFunction_LineInterpolated;
                 this.moveVertexFunction.FeatureAdded += MoveVertexFunction_FeatureAdded;
                 this.moveVertexFunction.TerminalPointSetted += MoveVertexFunction_TerminalPointSetted;
@@ -660,13 +660,13 @@ namespace GridPartition
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void MoveVertexFunction_VertextMoved(object sender, VertexMovedEventArgs e)
+        private void MoveVertexFunction_VertexMoved(object sender, VertexMovedEventArgs e)
         {
             // Vertex events are passed on only when there is an active group and an affected
             // feature. Otherwise they are ignored.
             if (this.activeSketchGroup == null || e.AffectedFeature == null) { return; }
 
-            this.activeSketchGroup.DealVertextMoved(e.AffectedFeature, e.OriginalCoordinates);
+            this.activeSketchGroup.DealVertexMoved(e.AffectedFeature, e.OriginalCoordinates);
         }
 
         /// <summary>
@@ -674,11 +674,11 @@ namespace GridPartition
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void MoveVertexFunction_VertextAdded(object sender, VertexMovedEventArgs e)
+        private void MoveVertexFunction_VertexAdded(object sender, VertexMovedEventArgs e)
         {
             if (this.activeSketchGroup == null || e.AffectedFeature == null) { return; }
 
-            this.activeSketchGroup.DealVertextAddedOrRemoved(e.AffectedFeature, true);
+            this.activeSketchGroup.DealVertexAddedOrRemoved(e.AffectedFeature, true);
         }
 
         /// <summary>
@@ -686,11 +686,11 @@ namespace GridPartition
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void MoveVertexFunction_VertextRemoved(object sender, VertexMovedEventArgs e)
+        private void MoveVertexFunction_VertexRemoved(object sender, VertexMovedEventArgs e)
         {
             if (this.activeSketchGroup == null || e.AffectedFeature == null) { return; }
 
-            this.activeSketchGroup.DealVertextAddedOrRemoved(e.AffectedFeature, false);
+            this.activeSketchGroup.DealVertexAddedOrRemoved(e.AffectedFeature, false);
         }
 
         /// <summary>
@@ -874,15 +874,15 @@ namespace GridPartition
 
                 if (feature.BlockType == BlockType.Rectangle)
                 {
-                    this.activeSketchGroup?.GridPartion_Rectangle(feature, selectedAreaFeatureOptimizations[index]);
+                    this.activeSketchGroup?.GridPartition_Rectangle(feature, selectedAreaFeatureOptimizations[index]);
                 }
                 else if (feature.BlockType == BlockType.Rectangle_Structureless)
                 {
-                    this.activeSketchGroup?.GridPartion_Rectangle_Structureless_WithHole(feature, selectedAreaFeatureOptimizations[index]);
+                    this.activeSketchGroup?.GridPartition_Rectangle_Structureless_WithHole(feature, selectedAreaFeatureOptimizations[index]);
                 }
                 else if (feature.BlockType == BlockType.Triangle)
                 {
-                    this.activeSketchGroup?.GridPartion_Triangle_WithHole(feature, selectedAreaFeatureOptimizations[index]);
+                    this.activeSketchGroup?.GridPartition_Triangle_WithHole(feature, selectedAreaFeatureOptimizations[index]);
                 }
             }
 

@@ -54,17 +54,17 @@ namespace GridPartition
         /// <summary>
         /// A vertex was dragged; OriginalCoordinates holds the feature's coordinates from before.
         /// </summary>
-        public event EventHandler<VertexMovedEventArgs> VertextMoved;
+        public event EventHandler<VertexMovedEventArgs> VertexMoved;
 
         /// <summary>
         /// A vertex was added to a line, after SaveCoordinatesBeforeAddRemovePoint.
         /// </summary>
-        public event EventHandler<VertexMovedEventArgs> VertextAdded;
+        public event EventHandler<VertexMovedEventArgs> VertexAdded;
 
         /// <summary>
         /// A vertex was deleted from a line, after SaveCoordinatesBeforeAddRemovePoint.
         /// </summary>
-        public event EventHandler<VertexMovedEventArgs> VertextRemoved;
+        public event EventHandler<VertexMovedEventArgs> VertexRemoved;
 
         /// <summary>
         /// A line made by setting a terminal point is in the line set.
@@ -181,7 +181,7 @@ namespace GridPartition
                 // A press and release without moving leaves the feature as it was.
                 if (moved)
                 {
-                    VertextMoved?.Invoke(this, new VertexMovedEventArgs { AffectedFeature = _selectedFeature, OriginalCoordinates = _originalCoordinates });
+                    VertexMoved?.Invoke(this, new VertexMovedEventArgs { AffectedFeature = _selectedFeature, OriginalCoordinates = _originalCoordinates });
                 }
                 Map.MapFrame.Invalidate();
                 Map.Invalidate();
@@ -237,7 +237,7 @@ namespace GridPartition
             line.SaveCoordinatesBeforeAddRemovePoint();
             coords.Insert(segment + 1, new LineSegment(coords[segment], coords[segment + 1]).ClosestPoint(_menuCoordinate));
             UpdateLine(line, coords);
-            VertextAdded?.Invoke(this, new VertexMovedEventArgs { AffectedFeature = line });
+            VertexAdded?.Invoke(this, new VertexMovedEventArgs { AffectedFeature = line });
         }
 
         private void RemoveVertex_Click(object sender, EventArgs e)
@@ -257,7 +257,7 @@ namespace GridPartition
             line.SaveCoordinatesBeforeAddRemovePoint();
             coords.RemoveAt(index);
             UpdateLine(line, coords);
-            VertextRemoved?.Invoke(this, new VertexMovedEventArgs { AffectedFeature = line });
+            VertexRemoved?.Invoke(this, new VertexMovedEventArgs { AffectedFeature = line });
         }
 
         /// <summary>

@@ -49,17 +49,17 @@ namespace SketchLibrary
             }
         }
 
-        private int _InterplatedPointID = 0;
-        public int InterplatedPointID
+        private int _InterpolatedPointID = 0;
+        public int InterpolatedPointID
         {
             get
             {
-                _InterplatedPointID++;
-                return _InterplatedPointID;
+                _InterpolatedPointID++;
+                return _InterpolatedPointID;
             }
             set
             {
-                _InterplatedPointID = value;
+                _InterpolatedPointID = value;
             }
         }
 

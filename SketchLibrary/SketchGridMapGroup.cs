@@ -534,7 +534,7 @@ namespace SketchLibrary
         /// 区块节点移动时处理相关联的网格
         /// </summary>
         /// <param name="affectedFeature"></param>
-        public void DealVertextMoved(SketchGridNodeFeature affectedFeature)
+        public void DealVertexMoved(SketchGridNodeFeature affectedFeature)
         {
             if (affectedFeature == null) return;
 

@@ -213,7 +213,7 @@ namespace SketchLibrary
 
 #region 初始化原始点类别
             var originalScheme = originalLayer.Symbology as PointScheme;
-            teminalPointCategory = originalScheme.Categories[0] as PointCategory;
+            terminalPointCategory = originalScheme.Categories[0] as PointCategory;
             internalPointCategory = originalScheme.Categories[1] as PointCategory;
 #endregion
 
@@ -275,7 +275,7 @@ namespace SketchLibrary
                 dataView.Sort = "ID desc";
                 foreach (DataRowView dr in dataView)
                 {
-                    ElementID.Instance.InterplatedPointID = Convert.ToInt32(dr["ID"]);
+                    ElementID.Instance.InterpolatedPointID = Convert.ToInt32(dr["ID"]);
                     break;
                 }
             }

@@ -158,12 +158,12 @@ namespace SketchLibrary
             // The scheme's default category is reused for terminal points, and a new category is
             // added for inner points. ResetOriginalPointCategory assigns these to the vertex
             // features.
-            this.teminalPointCategory = pointScheme_Original.Categories[0] as PointCategory;
-            this.teminalPointCategory.LegendText = "端点";
-            var symbol_Original_teminal = this.teminalPointCategory.Symbolizer.Symbols[0] as SimpleSymbol;
-            symbol_Original_teminal.SetColor(System.Drawing.Color.Blue);
-            symbol_Original_teminal.Size = new DotSpatial.Symbology.Size2D(8, 8);
-            symbol_Original_teminal.PointShape = DotSpatial.Symbology.PointShape.Hexagon;
+            this.terminalPointCategory = pointScheme_Original.Categories[0] as PointCategory;
+            this.terminalPointCategory.LegendText = "端点";
+            var symbol_Original_terminal = this.terminalPointCategory.Symbolizer.Symbols[0] as SimpleSymbol;
+            symbol_Original_terminal.SetColor(System.Drawing.Color.Blue);
+            symbol_Original_terminal.Size = new DotSpatial.Symbology.Size2D(8, 8);
+            symbol_Original_terminal.PointShape = DotSpatial.Symbology.PointShape.Hexagon;
 
             this.internalPointCategory = new PointCategory();
             this.internalPointCategory.LegendText = "中间节点";
@@ -356,7 +356,7 @@ namespace SketchLibrary
                 originalLayer.AssignFastDrawnStates();
                 OriginalPointFeatureSet.InvalidateVertices();
 
-                this.originalFeatureMapping_Teminal[affectedFeature] = p;
+                this.originalFeatureMapping_Terminal[affectedFeature] = p;
             }
             if (internalPoints.Count > 0)
             {
@@ -392,9 +392,9 @@ namespace SketchLibrary
         {
             //改变端点符号为正常
             OriginalPointFeatureSet.AttributesPopulated = false;
-            foreach (Feature f in this.originalFeatureMapping_Teminal.Values)
+            foreach (Feature f in this.originalFeatureMapping_Terminal.Values)
             {
-                this.originalLayer.SetCategory(f, this.teminalPointCategory);
+                this.originalLayer.SetCategory(f, this.terminalPointCategory);
             }
             foreach (Feature f in this.originalFeatureMapping_Internal.Values)
             {

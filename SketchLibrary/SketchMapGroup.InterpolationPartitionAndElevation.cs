@@ -132,7 +132,7 @@ namespace SketchLibrary
             {
                 IFeature pointsFeature = new Feature(new MultiPoint(sketchLine.InterpolatedPoints.CastToPointArray()));
                 InterpolatePointFeatureSet.Features.Add(pointsFeature);
-                pointsFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
+                pointsFeature.DataRow["ID"] = ElementID.Instance.InterpolatedPointID;
                 pointsFeature.DataRow["PointType"] = (int)EInterpolatePointType.Default;
                 pointsFeature.DataRow["LineID"] = lineID;
                 // The shape indices are cleared and the extent and vertices refreshed after each
@@ -152,7 +152,7 @@ namespace SketchLibrary
             {
                 IFeature pointsFeature = new Feature(new MultiPoint(increaseDensityPoints.CastToPointArray()));
                 InterpolatePointFeatureSet.Features.Add(pointsFeature);
-                pointsFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
+                pointsFeature.DataRow["ID"] = ElementID.Instance.InterpolatedPointID;
                 pointsFeature.DataRow["PointType"] = (int)EInterpolatePointType.IncreaseDensity;
                 pointsFeature.DataRow["LineID"] = lineID;
                 InterpolatePointFeatureSet.ShapeIndices = null;
@@ -172,7 +172,7 @@ namespace SketchLibrary
         /// 平行四边形
         /// </summary>
         /// <param name="feature"></param>
-        public void GridPartion_Rectangle(SketchAreaFeature feature, bool optimization)
+        public void GridPartition_Rectangle(SketchAreaFeature feature, bool optimization)
         {
             if (feature == null || feature.BlockType != BlockType.Rectangle)
                 return;
@@ -318,7 +318,7 @@ namespace SketchLibrary
         /// 结构无关块体平行四边形划分
         /// </summary>
         /// <param name="feature"></param>
-        public void GridPartion_Rectangle_Structureless(SketchAreaFeature feature, bool optimization)
+        public void GridPartition_Rectangle_Structureless(SketchAreaFeature feature, bool optimization)
         {
             if (feature == null || feature.BlockType != BlockType.Rectangle_Structureless)
                 return;
@@ -370,7 +370,7 @@ namespace SketchLibrary
         /// </summary>
         /// <param name="feature"></param>
         /// <param name="optimization"></param>
-        public void GridPartion_Rectangle_Structureless_WithHole(SketchAreaFeature feature, bool optimization)
+        public void GridPartition_Rectangle_Structureless_WithHole(SketchAreaFeature feature, bool optimization)
         {
             if (feature == null || feature.BlockType != BlockType.Rectangle_Structureless)
                 return;
@@ -474,7 +474,7 @@ namespace SketchLibrary
         /// 结构无关三角形划分
         /// </summary>
         /// <param name="feature"></param>
-        public void GridPartion_Triangle(SketchAreaFeature feature, bool optimization)
+        public void GridPartition_Triangle(SketchAreaFeature feature, bool optimization)
         {
             if (feature == null || feature.BlockType != BlockType.Triangle)
                 return;
@@ -526,7 +526,7 @@ namespace SketchLibrary
             GridLayer.DisplayGrids(feature, nodes, grids);
         }
 
-        public void GridPartion_Triangle_WithHole(SketchAreaFeature feature, bool optimization)
+        public void GridPartition_Triangle_WithHole(SketchAreaFeature feature, bool optimization)
         {
             if (feature == null || feature.BlockType != BlockType.Triangle)
                 return;
@@ -576,13 +576,13 @@ namespace SketchLibrary
             if (points == null || points.Count == 0)
                 return;
             ResetElevationFeatureSet(points);
-            // The elevation layer is selected before zooming. ZoomToLayer2 works from that layer's
+            // The elevation layer is selected before zooming. ZoomToLayer works from that layer's
             // extent.
             ParentMapFrame.Layers.SelectedLayer = ElevationLayer;
-            ZoomToLayer2(ElevationLayer);
+            ZoomToLayer(ElevationLayer);
         }
 
-        private void ZoomToLayer2(IMapLayer layerToZoom)
+        private void ZoomToLayer(IMapLayer layerToZoom)
         {
             Envelope zoomTo = layerToZoom.Extent.ToEnvelope();
             if (ParentMapFrame.ExtendBuffer)

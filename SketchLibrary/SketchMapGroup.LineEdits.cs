@@ -28,10 +28,10 @@ namespace SketchLibrary
                 return;
             }
             IFeature pointFeature;
-            if (this.originalFeatureMapping_Teminal.TryGetValue(e.Feature, out pointFeature))
+            if (this.originalFeatureMapping_Terminal.TryGetValue(e.Feature, out pointFeature))
             {
                 this.OriginalPointFeatureSet.Features.Remove(pointFeature);
-                this.originalFeatureMapping_Teminal.Remove(e.Feature);
+                this.originalFeatureMapping_Terminal.Remove(e.Feature);
             }
 
             if (this.originalFeatureMapping_Internal.TryGetValue(e.Feature, out pointFeature))
@@ -162,7 +162,7 @@ namespace SketchLibrary
         /// current coordinates are copied into new Coordinate objects, keeping X and Y only, so
         /// later edits to the geometry do not change the recorded redo state.
         /// </summary>
-        public void DealVertextMoved(IFeature affectedFeature, Coordinate[] originalCoordinates)
+        public void DealVertexMoved(IFeature affectedFeature, Coordinate[] originalCoordinates)
         {
             if (affectedFeature == null)
             {
@@ -202,7 +202,7 @@ namespace SketchLibrary
                 }
                 // Grid node moves are handed to the grid layer, with no undo item recorded here.
                 // Merged grid node moves record their own undo item before being handed on.
-                GridLayer.DealVertextMoved(affectedFeature as SketchGridNodeFeature);
+                GridLayer.DealVertexMoved(affectedFeature as SketchGridNodeFeature);
             }
             else if (affectedFeature is SketchMergedGridNodeFeature)
             {
@@ -220,7 +220,7 @@ namespace SketchLibrary
                 UndoRedoManagement.Instance.Add(movePointDataItem);
                 UndoRedoManagement.Instance.RedoList.Clear();
 
-                this.MergedGridLayer.DealVertextMoved(affectedFeature as SketchMergedGridNodeFeature);
+                this.MergedGridLayer.DealVertexMoved(affectedFeature as SketchMergedGridNodeFeature);
             }
             
         }
@@ -228,7 +228,7 @@ namespace SketchLibrary
         /// A line gains or loses a vertex. Its terminal and internal point features are dropped,
         /// then DealLinePoints rebuilds them from the new geometry.
         /// </summary>
-        public void DealVertextAddedOrRemoved(IFeature affectedFeature, bool added)
+        public void DealVertexAddedOrRemoved(IFeature affectedFeature, bool added)
         {
             if (affectedFeature == null)
             {
@@ -239,10 +239,10 @@ namespace SketchLibrary
                 return;
             }
             IFeature item;
-            if (this.originalFeatureMapping_Teminal.TryGetValue(affectedFeature, out item))
+            if (this.originalFeatureMapping_Terminal.TryGetValue(affectedFeature, out item))
             {
                 this.OriginalPointFeatureSet.Features.Remove(item);
-                this.originalFeatureMapping_Teminal.Remove(affectedFeature);
+                this.originalFeatureMapping_Terminal.Remove(affectedFeature);
             }
             if (this.originalFeatureMapping_Internal.TryGetValue(affectedFeature, out item))
             {

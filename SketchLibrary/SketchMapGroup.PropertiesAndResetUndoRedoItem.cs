@@ -12,7 +12,7 @@ namespace SketchLibrary {
         /// Feature-to-feature maps. Each key is linked to another feature in the same layer group;
         /// the suffix tells which kind of link it is.
         /// </summary>
-        private Dictionary<IFeature, IFeature> originalFeatureMapping_Teminal = new Dictionary<IFeature, IFeature>();
+        private Dictionary<IFeature, IFeature> originalFeatureMapping_Terminal = new Dictionary<IFeature, IFeature>();
         private Dictionary<IFeature, IFeature> originalFeatureMapping_Internal = new Dictionary<IFeature, IFeature>();
         /// <summary>
         /// This map is handed out as the same object through InterpolateFeatureMapping, so callers

@@ -20,7 +20,7 @@ namespace SketchLibrary
         private IMapFeatureLayer lineLayer;
         private IMapFeatureLayer originalLayer, interpolateLayer, areaLayer;
         private LineCategory defaultLineCategory;
-        private PointCategory teminalPointCategory, internalPointCategory;
+        private PointCategory terminalPointCategory, internalPointCategory;
 
         #endregion Fields
 
@@ -295,7 +295,7 @@ namespace SketchLibrary
             {
                 IFeature pointsFeature = new Feature(new MultiPoint(EnumerableExt.CastToPointArray(line.InterpolatedPoints)));
                 InterpolatePointFeatureSet.Features.Add(pointsFeature);
-                pointsFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
+                pointsFeature.DataRow["ID"] = ElementID.Instance.InterpolatedPointID;
                 pointsFeature.DataRow["PointType"] = (int)EInterpolatePointType.Default;
                 pointsFeature.DataRow["LineID"] = lineID;
 
@@ -313,7 +313,7 @@ namespace SketchLibrary
             {
                 IFeature pointsFeature = new Feature(new MultiPoint(EnumerableExt.CastToPointArray(points)));
                 InterpolatePointFeatureSet.Features.Add(pointsFeature);
-                pointsFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
+                pointsFeature.DataRow["ID"] = ElementID.Instance.InterpolatedPointID;
                 pointsFeature.DataRow["PointType"] = (int)EInterpolatePointType.IncreaseDensity;
                 pointsFeature.DataRow["LineID"] = lineID;
 

@@ -128,7 +128,7 @@ namespace SketchLibrary
             IFeature f;
             // A terminal feature holds only the two line ends: index 0 takes the first stored
             // coordinate, index 1 the last one.
-            if (originalFeatureMapping_Teminal.TryGetValue(lineFeature, out f))
+            if (originalFeatureMapping_Terminal.TryGetValue(lineFeature, out f))
             {
                 f.Geometry.Coordinates[0].X = di.OriginalCoordinates[0].X;
                 f.Geometry.Coordinates[0].Y = di.OriginalCoordinates[0].Y;
@@ -169,7 +169,7 @@ namespace SketchLibrary
                 lineFeature.Geometry.Coordinates[i].Y = di.Coordinates[i].Y;
             }
             IFeature f;
-            if (originalFeatureMapping_Teminal.TryGetValue(lineFeature, out f))
+            if (originalFeatureMapping_Terminal.TryGetValue(lineFeature, out f))
             {
                 f.Geometry.Coordinates[0].X = di.Coordinates[0].X;
                 f.Geometry.Coordinates[0].Y = di.Coordinates[0].Y;
@@ -226,8 +226,8 @@ namespace SketchLibrary
             lineLayer.AssignFastDrawnStates();
             LineFeatureSet.InvalidateVertices();
 
-            // 增加Vertext点
-            DealVertextAddedOrRemoved(lineFeature, false);
+            // 增加Vertex点
+            DealVertexAddedOrRemoved(lineFeature, false);
 
             ResetLineCategory();
             ParentMapFrame.MapFrame.Invalidate();
@@ -256,8 +256,8 @@ namespace SketchLibrary
             lineLayer.AssignFastDrawnStates();
             LineFeatureSet.InvalidateVertices();
 
-            // 增加Vertext点
-            DealVertextAddedOrRemoved(lineFeature, true);
+            // 增加Vertex点
+            DealVertexAddedOrRemoved(lineFeature, true);
 
             ResetLineCategory();
             ParentMapFrame.MapFrame.Invalidate();
@@ -406,7 +406,7 @@ namespace SketchLibrary
                 MultiPoint ips = new MultiPoint(li.InterpolatedPoints.CastToPointArray());
                 interpolatedFeature = new Feature(ips);
                 InterpolatePointFeatureSet.Features.Add(interpolatedFeature);
-                interpolatedFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
+                interpolatedFeature.DataRow["ID"] = ElementID.Instance.InterpolatedPointID;
                 interpolatedFeature.DataRow["PointType"] = (int)EInterpolatePointType.Default;
                 interpolatedFeature.DataRow["LineID"] = lineID;
                 InterpolatePointFeatureSet.ShapeIndices = null;
@@ -424,7 +424,7 @@ namespace SketchLibrary
                 MultiPoint ips = new MultiPoint(increaseDensityPoints.CastToPointArray());
                 interpolatedFeature = new Feature(ips);
                 InterpolatePointFeatureSet.Features.Add(interpolatedFeature);
-                interpolatedFeature.DataRow["ID"] = ElementID.Instance.InterplatedPointID;
+                interpolatedFeature.DataRow["ID"] = ElementID.Instance.InterpolatedPointID;
                 // PointType 0 marks interpolated points and 1 marks density points of the same
                 // line, and each type gets its own category.
                 interpolatedFeature.DataRow["PointType"] = (int)EInterpolatePointType.IncreaseDensity;

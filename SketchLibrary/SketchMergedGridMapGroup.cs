@@ -466,7 +466,7 @@ namespace SketchLibrary
         /// <summary>
         /// 合并网格节点移动时处理相关联的单元：单元与节点共用坐标对象，只需重建顶点
         /// </summary>
-        public void DealVertextMoved(SketchMergedGridNodeFeature affectedFeature)
+        public void DealVertexMoved(SketchMergedGridNodeFeature affectedFeature)
         {
             if (affectedFeature == null) return;
 

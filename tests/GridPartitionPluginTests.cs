@@ -526,8 +526,8 @@ namespace Tests
             Assert.All(blocks.Take(2), b => Assert.DoesNotContain(sketch.GridLayer.N_G_Feature[b].Keys, n => n.Node.Point.X > 650 && n.Node.Point.X < 750 && n.Node.Point.Y > 250 && n.Node.Point.Y < 350));
 
             // The single-boundary partitions of the sketch group on the same blocks.
-            sketch.GridPartion_Rectangle_Structureless(blocks[2], false);
-            sketch.GridPartion_Triangle(blocks[3], false);
+            sketch.GridPartition_Rectangle_Structureless(blocks[2], false);
+            sketch.GridPartition_Triangle(blocks[3], false);
             Assert.All(sketch.GridLayer.G_N_Feature[blocks[2]].Values, n => Assert.Equal(4, n.Count));
             Assert.All(sketch.GridLayer.G_N_Feature[blocks[3]].Values, n => Assert.Equal(3, n.Count));
 

@@ -94,7 +94,7 @@ namespace Tests
                 Assert.Equal(File.ReadAllLines(saved), File.ReadAllLines(exported));
 
                 // The block partitioned and merged again with the imported grid: new IDs follow the saved ones.
-                back.GridPartion_Rectangle(block, false);
+                back.GridPartition_Rectangle(block, false);
                 using (new Dialogs(Dialogs.Fill("chbxImportedGrid", "True")))
                 {
                     back.MergeGrid();

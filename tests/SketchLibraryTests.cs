@@ -340,7 +340,7 @@ namespace Tests
 
             Coordinate[] before = { new Coordinate(4, 0) };
             corner.Node.Point.X = 4.5;
-            sketch.DealVertextMoved(corner, before);
+            sketch.DealVertexMoved(corner, before);
             Assert.Equal(4.5, merged.N_G_Feature[corner].Single(g => g != cell).Geometry.Coordinates.Max(c => c.X));
             Undo();
             Assert.Equal(4, cell.Geometry.Coordinates[0].X);
