@@ -99,10 +99,10 @@ namespace SketchLibrary
 
             //6.区块（分片）
             this.areaLayer = this.Layers.Add(AreaFeatureSet);
-            (this.areaLayer as IFeatureLayer).ShowLabels = true;
+            this.areaLayer.ShowLabels = true;
             this.areaLayer.LegendText = "区块";
 
-            var polygonSymbolizer = (this.areaLayer as IFeatureLayer).Symbolizer as PolygonSymbolizer;
+            var polygonSymbolizer = this.areaLayer.Symbolizer as PolygonSymbolizer;
 
             var lineSymb = polygonSymbolizer.OutlineSymbolizer as LineSymbolizer;
             lineSymb.Strokes[0].SetColor(System.Drawing.Color.Blue);
@@ -128,7 +128,7 @@ namespace SketchLibrary
             this.interpolateLayer = this.Layers.Add(InterpolatePointFeatureSet);
             this.interpolateLayer.LegendText = "插值节点";
 
-            var pointScheme_Interpolate = (this.interpolateLayer as IFeatureLayer).Symbology as PointScheme;
+            var pointScheme_Interpolate = this.interpolateLayer.Symbology as PointScheme;
             this.InterpolatedPointCategory = pointScheme_Interpolate.Categories[0] as PointCategory;
             this.InterpolatedPointCategory.LegendText = "正常";
             var symbol_Interpolate = this.InterpolatedPointCategory.Symbolizer.Symbols[0] as SimpleSymbol;
@@ -154,7 +154,7 @@ namespace SketchLibrary
             this.originalLayer = this.Layers.Add(OriginalPointFeatureSet);
             this.originalLayer.LegendText = "原始节点";
 
-            var pointScheme_Original = (this.originalLayer as IFeatureLayer).Symbology as PointScheme;
+            var pointScheme_Original = this.originalLayer.Symbology as PointScheme;
             // The scheme's default category is reused for terminal points, and a new category is
             // added for inner points. ResetOriginalPointCategory assigns these to the vertex
             // features.
@@ -175,7 +175,7 @@ namespace SketchLibrary
 
             //3.折线
             this.lineLayer = this.Layers.Add(LineFeatureSet);
-            (this.lineLayer as IFeatureLayer).ShowLabels = true;
+            this.lineLayer.ShowLabels = true;
             this.lineLayer.LegendText = "折线";
             // Lines are labelled with their Display column.
             if (lineLayer.LabelLayer == null)
@@ -185,11 +185,11 @@ namespace SketchLibrary
                 lineLayer.LabelLayer = label_temp;
             }
 
-            var lineSymbolizer = (this.lineLayer as IFeatureLayer).Symbolizer as LineSymbolizer;
+            var lineSymbolizer = this.lineLayer.Symbolizer as LineSymbolizer;
             lineSymbolizer.Strokes[0].SetColor(System.Drawing.Color.Blue);
             lineSymbolizer.SetWidth(2);
 
-            var lineScheme = (this.lineLayer as IFeatureLayer).Symbology as LineScheme;
+            var lineScheme = this.lineLayer.Symbology as LineScheme;
             this.defaultLineCategory = lineScheme.Categories[0] as LineCategory;
 
             // Two extra line categories, green and orange, are added. They are hidden from the
